@@ -5,11 +5,6 @@ namespace dmglAction
 {
     public partial class userAction
     {
-        private static string SqlText(string value)
-        {
-            return value == null ? string.Empty : value.Replace("'", "''");
-        }
-
         /// <summary>
         /// 自定义班级添加
         /// </summary>

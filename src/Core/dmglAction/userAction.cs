@@ -13,7 +13,7 @@ using System.Text;
 
 namespace dmglAction
 {
-    public class userAction
+    public partial class userAction
     {
         private defaultParame _p;
         private JObject ObjResult;
@@ -244,12 +244,12 @@ namespace dmglAction
                         arrSql.Add("insert into " + DBCore.ConfigSetting._US + ".dbo.dm_xtsz " +
                             " select * from " + DBCore.ConfigSetting._US + ".dbo.bz_xtsz where yyid in (" + yyids.TrimEnd(',') + ") and zt=0");
 
-                        arrSql.Add("insert into " + DBCore.ConfigSetting._US + ".dbo.dm_sjzd_lb " +
-                            " select yhid,zdlbid,yyid,zdlbid_f,lb,fzlb,dm,mc,sd,ty,yz,bzjb,sm,zt,GETDATE() as last_modified from " +
+                        arrSql.Add("insert into " + DBCore.ConfigSetting._US + ".dbo.dm_sjzd_lb (yhid,zdlbid,yyid,zdlbid_f,lb,fzlb,dm,mc,sd,ty,yz,bzjb,sm,zt,last_modified) " +
+                            " select '" + Model.yhid + "' as yhid,zdlbid,yyid,zdlbid_f,lb,fzlb,dm,mc,sd,ty,yz,bzjb,sm,zt,GETDATE() as last_modified from " +
                             "  " + ConfigSetting._US + ".dbo.bz_sjzd_lb where ptzd=0 and zt=0 and ty=0");
 
                         arrSql.Add("insert into " + DBCore.ConfigSetting._US + ".dbo.dm_sjzd_xm " +
-                            " select yhid,zdxmid,zdlbid,zdlb,fzlb,dm,mc,fzdm,sd,ty,bzjb,xh,sm,zt,GETDATE() as last_modified from " +
+                            " select '" + Model.yhid + "' as yhid,zdxmid,zdlbid,zdlb,fzlb,dm,mc,fzdm,sd,ty,bzjb,xh,sm,zt,GETDATE() as last_modified from " +
                             "  " + ConfigSetting._US + ".dbo.bz_sjzd_xm where ptzd=0 and zt=0 and ty=0");
                     }
                     else

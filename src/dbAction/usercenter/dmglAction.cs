@@ -19,11 +19,6 @@ namespace dmglAction
 {
     public partial class userAction
     {
-        private static string SqlText(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
         #region 系统配置
         /// <summary>
         /// 系统配置项树形结构
