@@ -20,12 +20,7 @@ namespace HKISAPI
             using var request = new HttpRequestMessage(method, address.TrimEnd('/') + path) { Content = content };
             using HttpResponseMessage response = Client.Send(request);
             using var reader = new StreamReader(response.Content.ReadAsStream());
-            JObject answer = JObject.Parse(reader.ReadToEnd());
-            if (answer["statusCode"]?.ToString() != "1")
-            {
-                throw new Exception(answer["statusString"]?.ToString() ?? "设备处理失败");
-            }
-            return answer;
+            return JObject.Parse(reader.ReadToEnd());
         }
 
         /// <summary>Creates a face library; the answer holds its FDID.</summary>
@@ -46,8 +41,7 @@ namespace HKISAPI
 
         public static bool FDLibDelete(string yhid, string mid, string fdid)
         {
-            Call(yhid, mid, HttpMethod.Delete, "/ISAPI/Intelligent/FDLib?format=json&FDID=" + Uri.EscapeDataString(fdid), null);
-            return true;
+            return Call(yhid, mid, HttpMethod.Delete, "/ISAPI/Intelligent/FDLib?format=json&FDID=" + Uri.EscapeDataString(fdid), null)["statusCode"]?.ToString() == "1";
         }
 
         /// <summary>Adds the picture at fileurl (below the working directory) to the library as the student's face; answers the face's id.</summary>
@@ -59,7 +53,7 @@ namespace HKISAPI
             var picture = new ByteArrayContent(File.ReadAllBytes(Path.Combine(Directory.GetCurrentDirectory(), fileurl)));
             picture.Headers.ContentType = new MediaTypeHeaderValue("image/jpeg");
             content.Add(picture, "img", Path.GetFileName(fileurl));
-            return Call(yhid, mid, HttpMethod.Post, "/ISAPI/Intelligent/FDLib/FaceDataRecord?format=json", content)["FPID"].ToString();
+            return Call(yhid, mid, HttpMethod.Post, "/ISAPI/Intelligent/FDLib/FaceDataRecord?format=json", content)["FPID"]?.ToString();
         }
 
         /// <summary>Whether the terminal has modelled the face.</summary>

@@ -176,7 +176,8 @@ namespace dmglAction
         {
             try
             {
-                arrbmlist(Czy.yhid,Czy.dwid,Czy.bmid);
+                _p.result = arrbmlist(Czy.yhid,Czy.dwid,Czy.bmid);
+                _p.code = StatusCode._ok;
             }
             catch (Exception er)
             {

@@ -60,7 +60,7 @@ namespace SqlServerStandIn
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
         {
             Prepared();
-            return new SqlServerDataReader(_inner.ExecuteReader(behavior), SqlText.BitAliases(_inner.CommandText));
+            return new SqlServerDataReader(_inner.ExecuteReader(behavior), SqlText.BitAliases(CommandText));
         }
 
         /// <summary>Puts the SQLite text into the inner command: a translated statement, or a procedure's chosen statements.</summary>

@@ -263,7 +263,7 @@ namespace dmglAction
                         //删除物理文件
                         try
                         {
-                            string fileurl = model.fileurl.Replace(_p._hr.Scheme + "://" + _p._hr.Host.ToString() + "/", "").Replace("/", "\\");
+                            string fileurl = model.fileurl.Replace(_p._hr.Scheme + "://" + _p._hr.Host.ToString() + "/", "").Replace('/', Path.DirectorySeparatorChar);
 
                             string FilePath = Path.Combine(fileurl);
                             if (System.IO.File.Exists(FilePath))

@@ -528,7 +528,7 @@ namespace dmglAction
                                 if (xsmodel != null && !string.IsNullOrEmpty(xsmodel.pid) && !string.IsNullOrEmpty(dr["fileurl"].ToString()))
                                 {
                                     dm_xx_njxx nj = bDmxxnjxx.GetModel(_yhid, xsmodel.njid);
-                                    if (File.Exists(Path.Combine(FacePicDir, dr["fileurl"].ToString().Replace("/", "\\"))) && ISAPI.faceModel(xsmodel.yhid, nj.mid, xsmodel.fdid, xsmodel.pid))
+                                    if (File.Exists(Path.Combine(FacePicDir, dr["fileurl"].ToString().Replace('/', Path.DirectorySeparatorChar))) && ISAPI.faceModel(xsmodel.yhid, nj.mid, xsmodel.fdid, xsmodel.pid))
                                     {
                                         xsmodel.model = true;
                                         bSjxxxsxx.Update(xsmodel);
@@ -554,7 +554,7 @@ namespace dmglAction
                                 if (xsmodel != null && string.IsNullOrEmpty(xsmodel.pid) && !string.IsNullOrEmpty(dr["fileurl"].ToString()))
                                 {
                                     dm_xx_njxx nj = bDmxxnjxx.GetModel(_yhid, xsmodel.njid);
-                                    if (File.Exists(Path.Combine(FacePicDir, dr["fileurl"].ToString().Replace("/", "\\"))))
+                                    if (File.Exists(Path.Combine(FacePicDir, dr["fileurl"].ToString().Replace('/', Path.DirectorySeparatorChar))))
                                     {
                                         string picid = ISAPI.xsFaceAdd(xsmodel.yhid, nj.mid, xsmodel.fdid, dr["fileurl"].ToString(), xsmodel.xsid);
                                         if (!string.IsNullOrEmpty(picid))
@@ -617,7 +617,7 @@ namespace dmglAction
                         {
                             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
                             string url = JObject.Parse(info)["url"].ToString();//上传文件路径
-                            string HomeZipPath = Path.Combine(currentDir, url.Replace("/", "\\"));
+                            string HomeZipPath = Path.Combine(currentDir, url.Replace('/', Path.DirectorySeparatorChar));
                             string HomeZipTempDir = Path.Combine(currentDir, "files", "zip", "Temp");
                             //解压缩ZIP文件到指定目录
                             if (!Directory.Exists(HomeZipTempDir))
@@ -637,7 +637,7 @@ namespace dmglAction
                                     string xsxm = picfullname.Replace("-", "_").Split('_')[0];
                                     string xsxh = picfullname.Replace("-", "_").Split('_')[1].Replace(picext, "");
                                     //移动到特征人脸目录下，已存在则覆盖
-                                    File.Move(picfullpath, FaceDir + "\\" + picfullname, true);
+                                    File.Move(picfullpath, Path.Combine(FaceDir, picfullname), true);
                                     //判断学生信息是否存在
                                     ArrayList sqlList = new ArrayList();
                                     List<sj_xx_xsxx> xsxxModel = bSjxxxsxx.GetModelFilter(yhid, " and bjid='" + bjid?.Replace("'", "''") + "' and xm='" + xsxm.Replace("'", "''") + "' and xh='" + xsxh.Replace("'", "''") + "'");
@@ -695,7 +695,7 @@ namespace dmglAction
                                         if (xsmodel != null && string.IsNullOrEmpty(xsmodel.pid) && !string.IsNullOrEmpty(dr["fileurl"].ToString()))
                                         {
                                             dm_xx_njxx nj = bDmxxnjxx.GetModel(yhid, xsmodel.njid);
-                                            if (File.Exists(Path.Combine(currentDir, dr["fileurl"].ToString().Replace("/", "\\"))))
+                                            if (File.Exists(Path.Combine(currentDir, dr["fileurl"].ToString().Replace('/', Path.DirectorySeparatorChar))))
                                             {
                                                 string picid = ISAPI.xsFaceAdd(xsmodel.yhid, nj.mid, xsmodel.fdid, dr["fileurl"].ToString(), xsmodel.xsid);
                                                 if (!string.IsNullOrEmpty(picid))
