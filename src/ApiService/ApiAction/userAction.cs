@@ -193,7 +193,7 @@ namespace dmglAction
                     else
                     {
                         //检测是否同时含有数字字母
-                        if (regAbc.IsMatch(mm) && regI.IsMatch(mm) && regO.IsMatch(mm))
+                        if (!regAbc.IsMatch(mm) && !regI.IsMatch(mm) && !regO.IsMatch(mm))
                         {
                             if (Czy.czyjb > czy.czyjb)
                             {
@@ -344,7 +344,7 @@ namespace dmglAction
                                 else
                                 {
                                     //检测是否同时含有数字字母
-                                    if (regAbc.IsMatch(mm) && regI.IsMatch(mm) && regO.IsMatch(mm))
+                                    if (!regAbc.IsMatch(mm) && !regI.IsMatch(mm) && !regO.IsMatch(mm))
                                     {
                                         if (czy.mm == mm)
                                         {
