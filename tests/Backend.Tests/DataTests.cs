@@ -69,7 +69,7 @@ namespace Backend.Tests
             t.Send($"userAction/FileUpload?yhid={t.Yhid}&dwid={t.Dwid}", new StringContent("")).Refused("没有接收到文件");
             JToken file = t.Upload($"userAction/FileUpload?yhid={t.Yhid}&dwid={t.Dwid}&dyb=dm_wtjd&dybid=W1", "note.txt", Encoding.UTF8.GetBytes("附件内容")).Ok();
             string url = null;
-            Api.Until(() => (url = Api.Rows($"select fileurl from sj_files_url where fileid='{file["fileid"]}'")[0]["fileurl"].ToString()) != "");
+            Api.Until(() => (url = Api.Rows($"select fileurl from sj_files_url where fileid='{file["fileid"]}'").FirstOrDefault()?["fileurl"]?.ToString()) is { Length: > 0 });
             using (HttpClient client = _fx.Factory.CreateClient())
             {
                 Assert.Equal("附件内容", client.GetStringAsync(Api.Base + url).Result);
