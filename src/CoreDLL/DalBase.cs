@@ -49,16 +49,24 @@ namespace CoreDLL
 
         public static string AddSql(T model)
         {
-            return "insert into " + TInfo.Table + " (" + string.Join(",", Columns.Select(c => c.Name)) + ") values ("
-                + string.Join(",", Columns.Select(c => Literal(c.GetValue(model)))) + ")";
+            return InsertInto + " values (" + Values(model) + ")";
         }
 
         public static string UpdateSql(T model)
         {
             return "update " + TInfo.Table + " set "
                 + string.Join(",", Columns.Where(c => !TInfo.Keys.Contains(c.Name)).Select(c => c.Name + "=" + Literal(c.GetValue(model))))
-                + " where " + KeyWhere(TInfo.Keys.Select(k => Convert.ToString(typeof(T).GetProperty(k).GetValue(model))).ToArray());
+                + " where " + KeyWhere(model);
         }
+
+        /// <summary>"insert into table (every column)".</summary>
+        protected static string InsertInto => "insert into " + TInfo.Table + " (" + string.Join(",", Columns.Select(c => c.Name)) + ")";
+
+        /// <summary>The model's values as literals, in column order.</summary>
+        protected static string Values(T model) => string.Join(",", Columns.Select(c => Literal(c.GetValue(model))));
+
+        /// <summary>The condition that finds the model's own row.</summary>
+        protected static string KeyWhere(T model) => KeyWhere(TInfo.Keys.Select(k => Convert.ToString(typeof(T).GetProperty(k).GetValue(model))).ToArray());
 
         public static void Add(T model)
         {

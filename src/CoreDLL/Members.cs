@@ -65,9 +65,8 @@ namespace CoreDLL
         /// <summary>Updates the row where it exists, else inserts it.</summary>
         public static string InsertUpdateSqlForValue(dm_xtsz_local model)
         {
-            string insert = AddSql(model);
-            return UpdateSql(model) + ";" + insert.Substring(0, insert.IndexOf(" values (")) + " select " + insert.Substring(insert.IndexOf(" values (") + 9).TrimEnd(')')
-                + " where not exists (select 1 from " + Table + " where " + KeyWhere(new[] { model.yhid, model.sjid, model.dwid }) + ")";
+            return UpdateSql(model) + ";" + InsertInto + " select " + Values(model)
+                + " where not exists (select 1 from " + Table + " where " + KeyWhere(model) + ")";
         }
     }
 
