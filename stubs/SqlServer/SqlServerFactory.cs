@@ -66,11 +66,9 @@ namespace SqlServerStandIn
             con.CreateFunction("getdate", () => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
             con.CreateFunction("newid", () => Guid.NewGuid().ToString().ToUpperInvariant());
             con.CreateFunction("convert_bit", (object x) => x == null ? (long?)null : (SqlText.ToBool(x) ? 1L : 0L));
-            con.CreateFunction("convert_int", (object x) => x == null ? (long?)null : Convert.ToInt64(x is string s ? s.Trim() : x));
-            con.CreateFunction("convert_bigint", (object x) => x == null ? (long?)null : Convert.ToInt64(x is string s ? s.Trim() : x));
-            using var pragma = con.CreateCommand();
-            pragma.CommandText = "PRAGMA journal_mode=WAL; PRAGMA busy_timeout=30000;";
-            pragma.ExecuteNonQuery();
+            Func<object, long?> toInteger = x => x == null ? null : Convert.ToInt64(x is string s ? s.Trim() : x);
+            con.CreateFunction("convert_int", toInteger);
+            con.CreateFunction("convert_bigint", toInteger);
         }
 
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel) => Inner.BeginTransaction();
@@ -92,6 +90,7 @@ namespace SqlServerStandIn
     {
         public static void Build(SqliteConnection con, string script)
         {
+            Run(con, "PRAGMA journal_mode=WAL");
             using var tran = con.BeginTransaction();
             Run(con, "create table __procedures (name varchar(128) primary key, params varchar(1000), body text)");
             foreach (string raw in System.Text.RegularExpressions.Regex.Split(script, @"^\s*go\s*$",
