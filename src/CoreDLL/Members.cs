@@ -36,6 +36,23 @@ namespace CoreDLL
         }
     }
 
+    public partial class bDmdwdm
+    {
+        /// <summary>Every live enterprise below dwid, all levels down in one flat array, as tree nodes; the filter is appended to the where.</summary>
+        public static JArray arrcomdwList(string dwid, string yhid, string filter)
+        {
+            JArray nodes = new JArray();
+            JArray subs = DbHelper.QueryArr("select dwid as value,dwmc as label,dwid as [key],dwmc as title,dwjb,'dw' as sjlx from " + Table
+                + " where yhid=" + Literal(yhid) + " and dwid_f=" + Literal(dwid) + " and zt=0 " + filter);
+            foreach (JObject sub in subs)
+            {
+                nodes.Add(sub);
+                nodes.Merge(arrcomdwList(sub["value"].ToString(), yhid, filter));
+            }
+            return nodes;
+        }
+    }
+
     public partial class bDmsjzdlb
     {
         /// <summary>The tenant's dictionaries for download: each category with its items under "list".</summary>

@@ -34,7 +34,11 @@ namespace Backend.Tests
             Assert.Equal("一年级人脸库", Terminal.Libraries[one["fdid"].ToString()].Name);
             Assert.Equal(new[] { "一年级", "二年级" }, t.Call("userAction/njxxlist", new { }).Ok().Select(n => n["label"].ToString()));
             Assert.Equal("门岗", t.Call("userAction/njxxSearch", new { }).Ok()[0]["mmc"].ToString());
-            Assert.Equal("[小学]一年级", t.Call("userAction/njxxTree", new { }).Ok()[0]["children"][0]["title"].ToString());
+            Api.Exec($"insert into dmgl_us.dbo.dm_dwdm (yhid,dwid,dwid_f,dwmc,dwjb,syzt,zt) values ('{t.Yhid}','{t.Yhid}D2','{t.Dwid}','分校',2,1,0)");
+            Api.Exec($"insert into dmgl_edu.dbo.dm_xx_njxx (yhid,njid,nj,njmc,njlx,dwid,ty,zt) values ('{t.Yhid}','{t.Yhid}N9',1,'分校一年级','小学','{t.Yhid}D2',0,0)");
+            JToken tree = t.Call("userAction/njxxTree", new { }).Ok();
+            Assert.Equal("[小学]一年级", tree[0]["children"][0]["title"].ToString());
+            Assert.Equal(($"{t.Yhid}D2", "分校", "[小学]分校一年级"), (tree[1]["key"].ToString(), tree[1]["title"].ToString(), tree[1]["children"].Single()["title"].ToString()));
             Assert.True(t.Call("userAction/njxxState", new { njid = one["njid"], type = "ty" }).Ok()["ty"].Value<bool>());
             t.Call("userAction/njxxState", new { njid = one["njid"], type = "delete" }).Ok();
             Assert.False(Terminal.Libraries.ContainsKey(one["fdid"].ToString()));
@@ -113,7 +117,11 @@ namespace Backend.Tests
             string wtid = t.Call("userAction/wtjdSave", new { wtfl = "学生安全", xh = 1, wtlr = "如何防溺水", wtda = "不去野外游泳" }).Ok()["wtid"].ToString();
             t.Call("userAction/wtjdSave", new { wtfl = "学生安全", xh = 2, wtlr = "如何防火", wtda = "不玩火" }).Ok();
             t.Call("userAction/wtjdSave", new { wtfl = "学校教育", xh = 1, wtlr = "空", wtda = "" }).Refused("问题答案不能为空!");
-            JToken safety = t.Call("userAction/wtjdTree", new { }).Ok()[0]["children"].Single();
+            Api.Exec($"insert into dmgl_us.dbo.dm_dwdm (yhid,dwid,dwid_f,dwmc,dwjb,syzt,zt) values ('{t.Yhid}','{t.Yhid}D2','{t.Dwid}','分校',2,1,0)");
+            Api.Exec($"insert into dmgl_edu.dbo.dm_wtjd (yhid,wtid,wtfl,xh,wtlr,wtda,dwid,zt) values ('{t.Yhid}','{t.Yhid}W9','学校教育',1,'如何排队','靠右','{t.Yhid}D2',0)");
+            JToken tree = t.Call("userAction/wtjdTree", new { }).Ok();
+            Assert.Equal(($"{t.Yhid}D2", "分校", "如何排队"), (tree[1]["key"].ToString(), tree[1]["title"].ToString(), tree[1]["children"].Single()["children"].Single()["title"].ToString()));
+            JToken safety = tree[0]["children"].Single();
             Assert.Equal(new[] { "如何防溺水", "如何防火" }, safety["children"].Select(q => q["title"].ToString()));
             t.Call("userAction/wtjdState", new { wtid, type = "delete" }).Ok();
             Assert.Single(t.Call("userAction/wtjdTree", new { }).Ok()[0]["children"][0]["children"]);

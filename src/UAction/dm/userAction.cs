@@ -386,7 +386,7 @@ namespace dmglAction
                 pobj.Add("sjlx", "dw");
                 JObject row = pobj;
                 ArrResult.Add(row);
-                ArrResult.Merge(arrcomdwList(Czy.dwid, Czy.yhid, sqlwhere));
+                ArrResult.Merge(bDmdwdm.arrcomdwList(Czy.dwid, Czy.yhid, sqlwhere));
 
                 foreach (JObject node in ArrResult)
                 {

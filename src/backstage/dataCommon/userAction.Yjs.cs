@@ -344,7 +344,7 @@ namespace dmglAction
                 };
                 ArrResult.Add(obj);
                 //数据单位级别
-                ArrResult.Merge(arrcomdwList(Czy.dwid, Czy.yhid, strjsfw));
+                ArrResult.Merge(bDmdwdm.arrcomdwList(Czy.dwid, Czy.yhid, strjsfw));
                 //问题分类条件
                 StringBuilder stlb = new StringBuilder();
                 if (objbody["wtfl"] != null && !string.IsNullOrEmpty(objbody["wtfl"].ToString()))
