@@ -67,9 +67,9 @@ namespace Backend.Tests
         {
             Api t = _fx.NewTenant();
             t.Send($"userAction/FileUpload?yhid={t.Yhid}&dwid={t.Dwid}", new StringContent("")).Refused("没有接收到文件");
+            t.Upload($"userAction/FileUpload?yhid={t.Yhid}&dwid={t.Dwid}", "tool.exe", new byte[] { 1 }).Refused("非法文件");
             JToken file = t.Upload($"userAction/FileUpload?yhid={t.Yhid}&dwid={t.Dwid}&dyb=dm_wtjd&dybid=W1", "note.txt", Encoding.UTF8.GetBytes("附件内容")).Ok();
-            string url = null;
-            Api.Until(() => (url = Api.Rows($"select fileurl from sj_files_url where fileid='{file["fileid"]}'").FirstOrDefault()?["fileurl"]?.ToString()) is { Length: > 0 });
+            string url = Api.Rows($"select fileurl from sj_files_url where fileid='{file["fileid"]}'")[0]["fileurl"].ToString();
             using (HttpClient client = _fx.Factory.CreateClient())
             {
                 Assert.Equal("附件内容", client.GetStringAsync(Api.Base + url).Result);

@@ -143,6 +143,7 @@ namespace Backend.Tests
                     entry.Write(Encoding.UTF8.GetBytes("photo of " + name));
                 }
             }
+            Assert.Equal(500, (int)new Api(_fx, null).Upload($"userAction/facePlCreate?yhid={t.Yhid}&dwid={t.Dwid}&bjid={bjid}", t.Yhid + ".zip", new byte[] { 1, 2 })["code"]);
             new Api(_fx, null).Upload($"userAction/facePlCreate?yhid={t.Yhid}&dwid={t.Dwid}&bjid={bjid}", t.Yhid + ".zip", zip.ToArray()).Ok();
             Api.Until(() => Api.Rows($"select xsid from sj_xx_xsxx where yhid='{t.Yhid}' and pid is not null and rlcj=1").Count == 2);
             Assert.Equal(2, Terminal.Libraries[grade["fdid"].ToString()].Faces.Count);

@@ -228,7 +228,7 @@ namespace dmglAction
                                 faceTask.Start();
                             }
                         }
-                    });
+                    }).GetAwaiter().GetResult();
                     _p.code = StatusCode._ok;
                     _p.msg = "文件上传成功";
                     _p.result = JObject.Parse(JsonConvert.SerializeObject(model));
@@ -291,7 +291,7 @@ namespace dmglAction
             return Tools.HttpBackObj(_p);
         }
 
-        private static async void FileUploadSave(Microsoft.AspNetCore.Http.IFormFile file, string root, string key, string FolderName, string fileNameEx, Action<string> ac)
+        private static async Task FileUploadSave(Microsoft.AspNetCore.Http.IFormFile file, string root, string key, string FolderName, string fileNameEx, Action<string> ac)
         {
             string _url = string.Empty;
             string FileSize = "0";

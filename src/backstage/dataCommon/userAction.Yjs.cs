@@ -715,7 +715,7 @@ namespace dmglAction
                             task.Start();
                             #endregion
 
-                        });
+                        }).GetAwaiter().GetResult();
                         _p.code = StatusCode._ok;
                         _p.msg = "上传完成，已转入后台处理";
                     }
