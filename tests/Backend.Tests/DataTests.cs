@@ -47,9 +47,13 @@ namespace Backend.Tests
         public void DictionaryCategoriesAndItemsAreMaintained()
         {
             Api t = _fx.NewTenant();
+            string[] apps = { "101:用户中心", "102:智慧校园" };
+            Assert.Equal(apps, t.Call("userAction/sjzdTree", new { }).Ok().Select(a => a["key"] + ":" + a["title"]).OrderBy(a => a));
             t.Call("userAction/sjzdLbSave", new { yyid = "101", mc = "" }).Refused("项目名称不能为空");
             t.Call("userAction/sjzdLbSave", new { yyid = "101", mc = "民族" }).Ok();
-            JToken app = t.Call("userAction/sjzdTree", new { }).Ok().First(a => a["key"].ToString() == "101");
+            JToken tree = t.Call("userAction/sjzdTree", new { }).Ok();
+            Assert.Equal(apps, tree.Select(a => a["key"] + ":" + a["title"]).OrderBy(a => a));
+            JToken app = tree.First(a => a["key"].ToString() == "101");
             Assert.Contains(app["children"], c => c["title"].ToString() == "民族");
             t.Call("userAction/sjzdSave", new { zdxmid = "", zdlbid = "101002", mc = "校长" }).Ok();
             t.Call("userAction/sjzdSave", new { zdxmid = "", zdlbid = "101002", mc = "校长" }).Refused("已有相同名称的字典值存在");
@@ -83,13 +87,15 @@ namespace Backend.Tests
         public void DictionariesAreDownloadedFromStoreAndCache()
         {
             Api t = _fx.NewTenant();
-            JToken pub = t.Call("dataInit/pubDicLoad", new object[] { new { dic_name = "dm_xzdq" }, new { dic_name = "dm_sjzd" } }).Ok();
+            JToken pub = t.Call("dataInit/pubDicLoad", new object[] { new { dic_name = "dm_xzdq" }, new { dic_name = "dm_sjzd" }, new { dic_name = "dm_dwdm" } }).Ok();
             Assert.Equal("北京市", pub["data"][0]["list"][0]["label"].ToString());
+            Assert.Equal(t.Dwid, pub["data"][2]["list"].Single()["value"].ToString());
             Assert.True(File.Exists($"STORE/SJZD_CODE_{t.Yhid}.json"));
             Assert.Contains(t.Call("dataInit/sjzdLoad", new { }).Ok(), c => c["mc"].ToString() == "性别");
             Assert.Contains(t.Call("dataInit/commPubDicInit", new { yhid = t.Yhid, postData = new[] { new { dic_name = "dm_sjzd" } } }).Ok()["data"][0]["list"], c => c["mc"].ToString() == "职务");
             Assert.Equal(t.Userid, t.Call("dataInit/commPriDicInit", new { yhid = t.Yhid, ryid = t.Userid }).Ok()["rylist"][0]["ryid"].ToString());
             JToken first = t.Call("dataInit/priDicLoad", new { }).Ok();
+            Assert.Equal(t.Dwid, first.First(d => d["name"].ToString() == "dwdmList")["list"].Single()["dwid"].ToString());
             Assert.Equal(3, first.First(d => d["name"].ToString() == "bmdmList")["list"].Count());
             t.Call("userAction/bminfoSave", new { bmmc = "后勤处" }).Ok();
             JToken second = t.Call("dataInit/priDicLoad", new { }).Ok();

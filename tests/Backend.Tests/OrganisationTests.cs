@@ -52,6 +52,9 @@ namespace Backend.Tests
             Assert.False(t.Call("userAction/dwinfoState", new { dwid = t.Dwid, type = "ty", syzt_sm = "整顿" }).Ok()["syzt"].Value<bool>());
             Assert.False(Api.Rows($"select syzt from dm_dwdm where dwid='{t.Dwid}'")[0]["syzt"].Value<bool>());
             t.Call("userAction/dwinfoState", new { dwid = t.Dwid, type = "delete" }).Refused("最高级企业不能删除,只能停用");
+            Api.Exec($"insert into dmgl_us.dbo.dm_dwdm (yhid,dwid,dwid_f,dwmc,dwjb,syzt,zt) values ('{t.Yhid}','{t.Yhid}D2','{t.Dwid}','分校',1,1,0),('{t.Yhid}','{t.Yhid}D3','{t.Yhid}D2','分校教学点',2,1,0)");
+            Assert.Equal("数据删除完成", t.Call("userAction/dwinfoState", new { dwid = t.Yhid + "D2", type = "delete" })["msg"].ToString());
+            Assert.Equal(t.Dwid, Api.Rows($"select dwid_f from dm_dwdm where dwid='{t.Yhid}D3'")[0]["dwid_f"].ToString());
         }
 
         [Fact]
@@ -90,6 +93,8 @@ namespace Backend.Tests
         public void OrganisationStructureIsReadAndRearranged()
         {
             Api t = _fx.NewTenant();
+            _fx.NewTenant();
+            Assert.Equal(t.Dwid, t.Call("userAction/zzjgList", new { type = "dw" }).Ok().Single()["key"].ToString());
             Assert.Equal(3, t.Call("userAction/zzjgList", new { type = "bm" }).Ok().Count());
             t.Call("userAction/zzjgSave", new { type = "bm", pid = "01", cid = "02", dwid = t.Dwid }).Ok();
             JToken bm = t.Call("userAction/zzjgList", new { type = "bm" }).Ok();
@@ -124,6 +129,7 @@ namespace Backend.Tests
         public void OperatorsAreCreatedWithTheirRolesAndChanged()
         {
             Api t = _fx.NewTenant();
+            _fx.NewTenant().Call("userAction/jsSave", new { jsmc = "他校教师", jsjbmc = "1.教师" }).Ok();
             string js = t.Call("userAction/jsSave", new { jsmc = "教师", jsjbmc = "1.教师" }).Ok()["jsid"].ToString();
             string ry = t.Call("userAction/bmrySave", new { xm = "李老师", lxdh = "13900000001", dzyx = "l@x.cn", bmid = "02", zw = "教师", rzsj = "2024-09-01" }).Ok()["ryid"].ToString();
             var body = new { dwid = t.Dwid, ryid = ry, mm = "abc123", czyjbmc = "1.教师", jslist = "[\"" + js + "\"]" };
@@ -132,9 +138,10 @@ namespace Backend.Tests
             string czyid = czy["czyid"].ToString();
             Assert.Equal("13900000001", czy["dm"].ToString());
             Assert.Single(Api.Rows($"select userid from sj_registerinfo where yhid='{t.Yhid}' and userid='{czyid}'"));
-            Assert.True(t.Call("userAction/czyInfoLoad", new { czyid, ryid = ry }).Ok()["jslist"].First(j => j["jsid"].ToString() == js)["checked"].Value<bool>());
+            Assert.True(t.Call("userAction/czyInfoLoad", new { czyid, ryid = ry }).Ok()["jslist"].Single()["checked"].Value<bool>());
             Assert.Contains(t.Call("userAction/czyList", new { dwid = t.Dwid }).Ok().First(b => b["key"].ToString() == "02")["children"], r => r["czyid"].ToString() == czyid);
             t.Call("userAction/czyState", new { czyid, type = "mm", mm = "xyz789" }).Ok();
+            t.Call("userAction/czyState", new { czyid, type = "mm", mm = "xyz789" }).Refused("新旧密码不能相同");
             t.Call("userAction/czyState", new { czyid, type = "ty" }).Ok();
             Assert.True(Api.Rows($"select ty from sj_registerinfo where userid='{czyid}'")[0]["ty"].Value<bool>());
             t.Call("userAction/czyState", new { czyid, type = "delete" }).Ok();

@@ -241,7 +241,7 @@ namespace dmglAction
                 czy.mm = string.Empty;
             }
             JObject OBJ = JObject.Parse(JsonConvert.SerializeObject(czy));
-            JArray _jslist = DbHelper.QueryArr("select js.jsid,js.jsmc,js.sm,jsjbmc,case when czyjs.jsid is not null then convert(bit,1) else convert(bit,0) end as checked from " + ConfigSetting._US + ".dbo.dm_qxgl_js js left join " + ConfigSetting._US + ".dbo.dm_qxgl_czyjs czyjs on js.yhid=czyjs.yhid and js.jsid=czyjs.jsid  and czyjs.zt=0 and czyjs.czyid='" + czy.czyid + "' where js.zt=0 and js.ty=0 and jsjb>='" + czy.czyjb.ToString() + "' and js.jsid<>'000000' order by jsjb asc");
+            JArray _jslist = DbHelper.QueryArr("select js.jsid,js.jsmc,js.sm,jsjbmc,case when czyjs.jsid is not null then convert(bit,1) else convert(bit,0) end as checked from " + ConfigSetting._US + ".dbo.dm_qxgl_js js left join " + ConfigSetting._US + ".dbo.dm_qxgl_czyjs czyjs on js.yhid=czyjs.yhid and js.jsid=czyjs.jsid  and czyjs.zt=0 and czyjs.czyid='" + czy.czyid + "' where js.zt=0 and js.ty=0 and js.yhid='" + rydm.yhid + "' and jsjb>='" + czy.czyjb.ToString() + "' and js.jsid<>'000000' order by jsjb asc");
             OBJ.Add("jslist", _jslist);
             return OBJ;
         }
@@ -346,7 +346,7 @@ namespace dmglAction
                                     //检测是否同时含有数字字母
                                     if (!regAbc.IsMatch(mm) && !regI.IsMatch(mm) && !regO.IsMatch(mm))
                                     {
-                                        if (czy.mm == mm)
+                                        if (czy.mm == SMCore.Encrypt(SMCore._t2, mm))
                                         {
                                             _p.msg = "新旧密码不能相同";
                                         }

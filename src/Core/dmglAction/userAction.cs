@@ -244,8 +244,8 @@ namespace dmglAction
                         arrSql.Add("insert into " + DBCore.ConfigSetting._US + ".dbo.dm_xtsz " +
                             " select * from " + DBCore.ConfigSetting._US + ".dbo.bz_xtsz where yyid in (" + yyids.TrimEnd(',') + ") and zt=0");
 
-                        arrSql.Add("insert into " + DBCore.ConfigSetting._US + ".dbo.dm_sjzd_lb (yhid,zdlbid,yyid,zdlbid_f,lb,fzlb,dm,mc,sd,ty,yz,bzjb,sm,zt,last_modified) " +
-                            " select '" + Model.yhid + "' as yhid,zdlbid,yyid,zdlbid_f,lb,fzlb,dm,mc,sd,ty,yz,bzjb,sm,zt,GETDATE() as last_modified from " +
+                        arrSql.Add("insert into " + DBCore.ConfigSetting._US + ".dbo.dm_sjzd_lb (yhid,zdlbid,yyid,yymc,zdlbid_f,lb,fzlb,dm,mc,sd,ty,yz,bzjb,sm,zt,last_modified) " +
+                            " select '" + Model.yhid + "' as yhid,zdlbid,yyid,yymc,zdlbid_f,lb,fzlb,dm,mc,sd,ty,yz,bzjb,sm,zt,GETDATE() as last_modified from " +
                             "  " + ConfigSetting._US + ".dbo.bz_sjzd_lb where ptzd=0 and zt=0 and ty=0");
 
                         arrSql.Add("insert into " + DBCore.ConfigSetting._US + ".dbo.dm_sjzd_xm " +
@@ -380,7 +380,7 @@ namespace dmglAction
         /// <returns></returns>
         private JArray arrDwList(string dwid)
         {
-            JArray dwArr = DbHelper.QueryArr("select dwid as [key],case when syzt=1 then dwmc else dwmc+'[停用]' end as title,dwjb from " + DBCore.ConfigSetting._US + ".dbo.dm_dwdm where dwid_f='" + SqlText(dwid) + "' and zt=0 order by dwjb asc");
+            JArray dwArr = DbHelper.QueryArr("select dwid as [key],case when syzt=1 then dwmc else dwmc+'[停用]' end as title,dwjb from " + DBCore.ConfigSetting._US + ".dbo.dm_dwdm where yhid='" + SqlText(Czy.yhid) + "' and dwid_f='" + SqlText(dwid) + "' and zt=0 order by dwjb asc");
             foreach (JObject obj in dwArr)
             {
                 JArray childarr = arrDwList(obj["key"].ToString());
@@ -617,7 +617,7 @@ namespace dmglAction
                                 Model.last_modified = DateTime.Now;
                                 arrSql.Add(bDmdwdm.UpdateSql(Model));
                                 // 更新下级单位为新级别
-                                arrSql.Add("update " + DBCore.ConfigSetting._US + ".dbo.dm_dw_rydm set dwid_f='" + SqlText(Model.dwid_f) + "' where dwid_f='" + SqlText(Model.dwid) + "'");
+                                arrSql.Add("update " + DBCore.ConfigSetting._US + ".dbo.dm_dwdm set dwid_f='" + SqlText(Model.dwid_f) + "' where dwid_f='" + SqlText(Model.dwid) + "'");
                                 arrSql.Add("update " + DBCore.ConfigSetting._US + ".dbo.dm_dw_rydm set zt=1 where dwid='" + SqlText(Model.dwid) + "'");
                                 arrSql.Add("update " + DBCore.ConfigSetting._US + ".dbo.dm_dw_bmdm set zt=1 where dwid='" + SqlText(Model.dwid) + "'");
                                 arrSql.Add("update " + DBCore.ConfigSetting._US + ".dbo.dm_qxgl_czy set zt=1 where dwid='" + SqlText(Model.dwid) + "'");
