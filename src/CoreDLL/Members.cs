@@ -89,7 +89,7 @@ namespace CoreDLL
 
     public static class bBzmenus
     {
-        /// <summary>The app's menus under cdid_f (a tree) that the user's roles reach; every one for the super administrator.</summary>
+        /// <summary>The menus under cdid_f (a tree) of the user's apps: the licence's for the super administrator, its live roles' for an operator; with yyid, that app's only.</summary>
         public static JArray menuLoad(string yhid, string userid, string yyid, string cdid_f)
         {
             loginCzy czy = bDmqxglczy.LoadCzy(yhid, userid);
@@ -97,21 +97,22 @@ namespace CoreDLL
             {
                 return new JArray();
             }
-            string reach = czy.cjgly ? string.Empty : " and yyid in (select glmk.yyid from " + bDmqxglczyjs.Table + " cj inner join " + bDmqxgljs.Table
-                + " js on js.yhid=cj.yhid and js.jsid=cj.jsid and js.zt=0 and js.ty=0 inner join " + bDmqxgljsglmk.Table
-                + " glmk on glmk.yhid=js.yhid and glmk.jsid=js.jsid and glmk.zt=0 where cj.yhid=" + DalBase.Literal(yhid)
-                + " and cj.czyid=" + DalBase.Literal(czy.czyid) + " and cj.zt=0)";
-            return Children(string.IsNullOrEmpty(cdid_f) ? "-1" : cdid_f, yyid, reach);
+            DataTable apps = czy.cjgly ? AuthCheck.xlhYylist(czy.yhid) : AuthCheck.czyYylist(czy.userid);
+            string[] yyids = apps.Rows.Cast<DataRow>().Select(r => r["yyid"].ToString()).Where(y => string.IsNullOrEmpty(yyid) || y == yyid).ToArray();
+            if (yyids.Length == 0)
+            {
+                return new JArray();
+            }
+            return Children(string.IsNullOrEmpty(cdid_f) ? "-1" : cdid_f, " and yyid in (" + string.Join(",", yyids.Select(DalBase.Literal)) + ")");
         }
 
-        private static JArray Children(string cdid_f, string yyid, string reach)
+        private static JArray Children(string cdid_f, string reach)
         {
             JArray menus = DbHelper.QueryArr("select cdid,cdid_f,yyid,cdmc,cdlj,icon,xh from " + ConfigSetting._US + ".dbo.bz_menus where zt=0 and cdid_f="
-                + DalBase.Literal(cdid_f) + (string.IsNullOrEmpty(yyid) ? string.Empty : " and yyid=" + DalBase.Literal(yyid))
-                + reach + " order by xh asc");
+                + DalBase.Literal(cdid_f) + reach + " order by xh asc");
             foreach (JObject menu in menus)
             {
-                JArray children = Children(menu["cdid"].ToString(), yyid, reach);
+                JArray children = Children(menu["cdid"].ToString(), reach);
                 if (children.Count > 0)
                 {
                     menu.Add("children", children);

@@ -12,14 +12,21 @@ namespace Backend.Tests
         public OrganisationTests(AppFixture fx) => _fx = fx;
 
         [Fact]
-        public void MenusOfAnAppReachTheSuperAdministratorAsATree()
+        public void MenusFollowTheLicenceAndTheRolesOfAnOperator()
         {
             Api t = _fx.NewTenant();
-            var menus = (JArray)t.Call("userAction/menusLoad", new { yyid = "101" }).Ok();
+            Assert.Empty(t.Call("userAction/menusLoad", new { }).Ok());
+            string js = t.Call("userAction/jsSave", new { jsmc = "管理员", jsjbmc = "1.管理员" }).Ok()["jsid"].ToString();
+            Api.Exec($"insert into dmgl_us.dbo.dm_qxgl_js_glmk (yhid,jsid,yyid,yycx,zt) values ('{t.Yhid}','{js}','101','usercenter',0)");
+            string ry = t.Call("userAction/bmrySave", new { xm = "李老师", lxdh = "13900000001", dzyx = "l@x.cn", bmid = "02", zw = "教师", rzsj = "2024-09-01" }).Ok()["ryid"].ToString();
+            Api op = t.As(t.Call("userAction/czySave", new { dwid = t.Dwid, ryid = ry, mm = "abc123", czyjbmc = "1.教师", jslist = "[\"" + js + "\"]" }).Ok()["czyid"].ToString());
+            var menus = (JArray)op.Call("userAction/menusLoad", new { }).Ok();
             Assert.Equal(new[] { "组织架构", "权限管理", "系统设置" }, menus.Select(m => m["cdmc"].ToString()));
             Assert.Equal(2, menus[0]["children"].Count());
-            Assert.Equal(2, t.Call("userAction/menusLoad", new { yyid = "101", cdid_f = "101001" }).Ok().Count());
-            Assert.Empty(t.Call("userAction/menusLoad", new { yyid = "101", cdid_f = "101003" }).Ok());
+            Assert.Equal(2, op.Call("userAction/menusLoad", new { yyid = "101", cdid_f = "101001" }).Ok().Count());
+            Assert.Empty(op.Call("userAction/menusLoad", new { yyid = "102" }).Ok());
+            t.Call("userAction/jsState", new { jsid = js, type = "ty" }).Ok();
+            Assert.Empty(op.Call("userAction/menusLoad", new { }).Ok());
         }
 
         [Fact]
