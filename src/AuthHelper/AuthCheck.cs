@@ -52,15 +52,15 @@ namespace AuthHelper
             return table;
         }
 
-        /// <summary>The apps that the operator's live roles manage (dm_qxgl_js_glmk).</summary>
-        public static DataTable czyYylist(string userid)
+        /// <summary>The apps that the operator's live roles in the tenant manage (dm_qxgl_js_glmk).</summary>
+        public static DataTable czyYylist(string userid, string yhid)
         {
             DataTable table = AppTable();
             JArray apps = DbHelper.QueryArr("select distinct glmk.yyid,yy.yymc,glmk.yycx from " + bDmqxglczy.Table + " czy inner join " + bDmqxglczyjs.Table
                 + " cj on cj.yhid=czy.yhid and cj.czyid=czy.czyid and cj.zt=0 inner join " + bDmqxgljs.Table
                 + " js on js.yhid=cj.yhid and js.jsid=cj.jsid and js.zt=0 and js.ty=0 inner join " + bDmqxgljsglmk.Table
                 + " glmk on glmk.yhid=js.yhid and glmk.jsid=js.jsid and glmk.zt=0 left join " + bBzyydm.Table
-                + " yy on yy.yyid=glmk.yyid and yy.yhid='000000' where czy.zt=0 and czy.userid=" + DalBase.Literal(userid));
+                + " yy on yy.yyid=glmk.yyid and yy.yhid='000000' where czy.zt=0 and czy.userid=" + DalBase.Literal(userid) + " and czy.yhid=" + DalBase.Literal(yhid));
             foreach (JObject yy in apps)
             {
                 table.Rows.Add(yy["yyid"]?.ToString(), yy["yymc"]?.ToString(), yy["yycx"]?.ToString());

@@ -41,10 +41,10 @@ namespace CoreDLL
             return list.Count > 0 ? list[0] : default;
         }
 
-        /// <summary>The tenant's live rows; the filter is appended last and may end with ORDER BY.</summary>
-        public static List<T> GetModelFilter(string yhid, string filter)
+        /// <summary>The tenant's live rows; the filter is appended last and may end with ORDER BY; values fill its parameters @p0, @p1, ...</summary>
+        public static List<T> GetModelFilter(string yhid, string filter, params object[] values)
         {
-            return Load("select * from " + TInfo.Table + " where yhid=" + Literal(yhid) + " and zt=0 " + filter);
+            return Load("select * from " + TInfo.Table + " where yhid=" + Literal(yhid) + " and zt=0 " + filter, values);
         }
 
         public static string AddSql(T model)
@@ -78,10 +78,10 @@ namespace CoreDLL
             DbHelper.ExecuteSql(UpdateSql(model));
         }
 
-        protected static List<T> Load(string sql)
+        protected static List<T> Load(string sql, params object[] values)
         {
             var list = new List<T>();
-            foreach (DataRow row in DbHelper.Query(sql).Tables[0].Rows)
+            foreach (DataRow row in DbHelper.Query(sql, values).Tables[0].Rows)
             {
                 T model = new T();
                 foreach (PropertyInfo p in Columns)

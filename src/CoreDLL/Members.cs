@@ -97,7 +97,7 @@ namespace CoreDLL
             {
                 return new JArray();
             }
-            DataTable apps = czy.cjgly ? AuthCheck.xlhYylist(czy.yhid) : AuthCheck.czyYylist(czy.userid);
+            DataTable apps = czy.cjgly ? AuthCheck.xlhYylist(czy.yhid) : AuthCheck.czyYylist(czy.userid, czy.yhid);
             string[] yyids = apps.Rows.Cast<DataRow>().Select(r => r["yyid"].ToString()).Where(y => string.IsNullOrEmpty(yyid) || y == yyid).ToArray();
             if (yyids.Length == 0)
             {

@@ -7,6 +7,12 @@ using Newtonsoft.Json.Linq;
 
 namespace DBCore
 {
+    /// <summary>A statement for ExecuteSqlTran with the values of its parameters @p0, @p1, ...</summary>
+    public sealed record SqlValues(string Text, params object[] Values)
+    {
+        public override string ToString() => Text;
+    }
+
     /// <summary>Runs SQL through the ADO.NET provider named in the settings.</summary>
     public static class DbHelper
     {
@@ -25,12 +31,25 @@ namespace DBCore
             return con;
         }
 
-        /// <summary>Every result set of the SQL.</summary>
-        public static DataSet Query(string SQLString)
+        /// <summary>Binds the values to the parameters @p0, @p1, ... of the SQL, in their order.</summary>
+        private static void Bind(DbCommand cmd, object[] values)
+        {
+            for (int i = 0; i < values.Length; i++)
+            {
+                DbParameter parameter = cmd.CreateParameter();
+                parameter.ParameterName = "@p" + i;
+                parameter.Value = values[i] ?? DBNull.Value;
+                cmd.Parameters.Add(parameter);
+            }
+        }
+
+        /// <summary>Every result set of the SQL; values fill its parameters @p0, @p1, ...</summary>
+        public static DataSet Query(string SQLString, params object[] values)
         {
             using DbConnection con = Open();
             using DbCommand cmd = con.CreateCommand();
             cmd.CommandText = SQLString;
+            Bind(cmd, values);
             using DbDataReader reader = cmd.ExecuteReader();
             DataSet ds = new DataSet();
             do
@@ -43,9 +62,9 @@ namespace DBCore
                 }
                 while (reader.Read())
                 {
-                    object[] values = new object[reader.FieldCount];
-                    reader.GetValues(values);
-                    table.Rows.Add(values);
+                    object[] row = new object[reader.FieldCount];
+                    reader.GetValues(row);
+                    table.Rows.Add(row);
                 }
                 ds.Tables.Add(table);
             }
@@ -54,30 +73,32 @@ namespace DBCore
         }
 
         /// <summary>The first result set as a JSON array.</summary>
-        public static JArray QueryArr(string SQLString)
+        public static JArray QueryArr(string SQLString, params object[] values)
         {
-            return JArray.Parse(JsonConvert.SerializeObject(Query(SQLString).Tables[0]));
+            return JArray.Parse(JsonConvert.SerializeObject(Query(SQLString, values).Tables[0]));
         }
 
         /// <summary>The first cell, or null where there is none or it is NULL.</summary>
-        public static object GetSingle(string SQLString)
+        public static object GetSingle(string SQLString, params object[] values)
         {
             using DbConnection con = Open();
             using DbCommand cmd = con.CreateCommand();
             cmd.CommandText = SQLString;
+            Bind(cmd, values);
             object obj = cmd.ExecuteScalar();
             return obj == null || obj is DBNull ? null : obj;
         }
 
-        public static int ExecuteSql(string SQLString)
+        public static int ExecuteSql(string SQLString, params object[] values)
         {
             using DbConnection con = Open();
             using DbCommand cmd = con.CreateCommand();
             cmd.CommandText = SQLString;
+            Bind(cmd, values);
             return cmd.ExecuteNonQuery();
         }
 
-        /// <summary>Runs the statements in one transaction: all of them, or none.</summary>
+        /// <summary>Runs the statements (SQL text, or a SqlValues with its parameters) in one transaction: all of them, or none.</summary>
         public static void ExecuteSqlTran(ArrayList SQLStringList)
         {
             using DbConnection con = Open();
@@ -89,6 +110,10 @@ namespace DBCore
                     using DbCommand cmd = con.CreateCommand();
                     cmd.Transaction = tran;
                     cmd.CommandText = sql.ToString();
+                    if (sql is SqlValues statement)
+                    {
+                        Bind(cmd, statement.Values);
+                    }
                     cmd.ExecuteNonQuery();
                 }
                 tran.Commit();

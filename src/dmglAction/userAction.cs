@@ -41,7 +41,11 @@ namespace dmglAction
                             dm_dwdm wdwInfo = CoreDLL.bDmdwdm.GetModel(Czy.yhid, relativeId);
                             if (ydwInfo != null && wdwInfo != null)
                             {
-                                if (ydwInfo.syzt && wdwInfo.syzt)
+                                if (inChain(wdwInfo.dwid, ydwInfo.dwid, id => CoreDLL.bDmdwdm.GetModel(Czy.yhid, id)?.dwid_f))
+                                {
+                                    _p.msg = "上级企业不能是本企业或其下级企业";
+                                }
+                                else if (ydwInfo.syzt && wdwInfo.syzt)
                                 {
                                     wdwInfo.dwid_f = ydwInfo.dwid;
                                     wdwInfo.last_modified = DateTime.Now;
@@ -113,7 +117,11 @@ namespace dmglAction
                                             dm_dw_rydm wdwrydminfo = CoreDLL.bDmdwrydm.GetModel(Czy.yhid, relativeId);
                                             if (ydwrydminfo != null && wdwrydminfo != null)
                                             {
-                                                if (ydwrydminfo.ty == false && wdwrydminfo.ty == false)
+                                                if (inChain(wdwrydminfo.ryid, ydwrydminfo.ryid, id => CoreDLL.bDmdwrydm.GetModel(Czy.yhid, id)?.ryid_f))
+                                                {
+                                                    _p.msg = "上级人员不能是本人或其下级人员";
+                                                }
+                                                else if (ydwrydminfo.ty == false && wdwrydminfo.ty == false)
                                                 {
                                                     wdwrydminfo.ryid_f = ydwrydminfo.ryid;
                                                     wdwrydminfo.last_modified = DateTime.Now;
@@ -186,6 +194,19 @@ namespace dmglAction
             return Tools.HttpBackObj(_p);
         }
 
+        /// <summary>Whether id is start itself or one of the superiors that parentOf walks up to from start.</summary>
+        private static bool inChain(string id, string start, Func<string, string> parentOf)
+        {
+            for (string cur = start; !string.IsNullOrEmpty(cur) && cur != "-1"; cur = parentOf(cur))
+            {
+                if (cur == id)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         #endregion
 
         #region 用户管理
@@ -247,7 +268,7 @@ namespace dmglAction
             qxinfo.Add("jsjb", js.jsjb);
             qxinfo.Add("jsjbmc", js.jsjbmc);
 
-            DataTable appjgTb = Czy.cjgly ? AuthCheck.xlhYylist(Czy.yhid) : AuthCheck.czyYylist(Czy.userid);
+            DataTable appjgTb = Czy.cjgly ? AuthCheck.xlhYylist(Czy.yhid) : AuthCheck.czyYylist(Czy.userid, Czy.yhid);
             appjgTb.Dispose();
 
             DataTable gltbl = DbHelper.Query("select * from " + ConfigSetting._US + ".dbo.[dm_qxgl_js_glmk] where yhid='" + js.yhid + "' and jsid='" + js.jsid + "'").Tables[0];
@@ -261,7 +282,7 @@ namespace dmglAction
             }
             qxinfo.Add("yylist", yyarr);
 
-            JArray dxlb = DbHelper.QueryArr("select * from " + ConfigSetting._US + ".dbo.bz_qxgl_dxlb where zt=0 and syzt=1 and yyid in ("+ inStr.TrimEnd(',') + ") order by yyid,dxlbid asc");
+            JArray dxlb = DbHelper.QueryArr("select * from " + ConfigSetting._US + ".dbo.bz_qxgl_dxlb where zt=0 and syzt=1 and yyid in ("+ (inStr.Length > 0 ? inStr.TrimEnd(',') : "''") + ") order by yyid,dxlbid asc");
 
             foreach (JObject dx in dxlb)
             {
@@ -280,10 +301,11 @@ namespace dmglAction
             try
             {
 
-                AuthHelper.CheckOperator.AppCheckOperator(Czy.czyid, "dm_qxgl_js", "browse");
                 JObject obj = JObject.Parse(_p.bodyinfo);
                 dm_qxgl_js js = CoreDLL.bDmqxgljs.GetModel(obj["jsid"] == null ? string.Empty : obj["jsid"].ToString(), Czy.yhid);
+                AuthHelper.CheckOperator.AppCheckOperator(Czy.czyid, "dm_qxgl_js", js == null ? "add" : "edit");
                 bool isnew = false;
+                byte oldjb = js == null ? byte.MaxValue : js.jsjb;
                 if (js == null)
                 {
                     js = new dm_qxgl_js();
@@ -320,11 +342,11 @@ namespace dmglAction
                 {
                     _p.msg = "角色级别名称不能为空";
                 }
-                else if (js.jsjb < Czy.czyjb && !Czy.cjgly)
+                else if ((js.jsjb < Czy.czyjb || oldjb < Czy.czyjb) && !Czy.cjgly)
                 {
                     _p.msg = "不能维护高于本级的角色";
                 }
-                else if (isnew && js.gd && !Czy.cjgly)
+                else if (js.gd && !Czy.cjgly)
                 {
                     _p.msg = "固定角色不能变更";
                 }
@@ -362,10 +384,10 @@ namespace dmglAction
         {
             try
             {
-                AuthHelper.CheckOperator.AppCheckOperator(Czy.czyid, "dm_qxgl_js", "browse");
                 JObject obj = JObject.Parse(_p.bodyinfo);
                 string jsid = obj["jsid"] == null ? string.Empty : obj["jsid"].ToString();
                 string type = obj["type"] == null ? string.Empty : obj["type"].ToString();
+                AuthHelper.CheckOperator.AppCheckOperator(Czy.czyid, "dm_qxgl_js", type == "delete" ? type : "edit");
                 dm_qxgl_js js = CoreDLL.bDmqxgljs.GetModel(jsid, Czy.yhid);
                 if (js != null)
                 {
@@ -451,7 +473,7 @@ namespace dmglAction
                         {
                             if (!string.IsNullOrEmpty(obj["yylist"].ToString()))
                             {
-                                DataTable appjgTb = Czy.cjgly ? AuthCheck.xlhYylist(Czy.yhid) : AuthCheck.czyYylist(Czy.userid);
+                                DataTable appjgTb = Czy.cjgly ? AuthCheck.xlhYylist(Czy.yhid) : AuthCheck.czyYylist(Czy.userid, Czy.yhid);
                                 appjgTb.Dispose();
                                 JArray gls = JArray.Parse(obj["yylist"].ToString());
                                 string wgls = string.Empty;

@@ -76,6 +76,11 @@ namespace SqlServerStandIn
                     else if (p.Equals("'false'", StringComparison.OrdinalIgnoreCase)) parts[i] = "0";
                     continue;
                 }
+                if (Regex.IsMatch(p, @"\bin\s*\(\s*\)", I))
+                {
+                    // SQL Server takes no empty list after IN (SQLite would).
+                    throw new InvalidOperationException("Incorrect syntax near ')'.");
+                }
                 p = Regex.Replace(p, @"(?:\[?\w+\]?\.)?\[?dbo\]?\.", string.Empty, I);
                 p = Regex.Replace(p, @"\bconvert\s*\(\s*(bit|int|bigint)\s*,", "convert_$1(", I);
                 p = Regex.Replace(p, @"\bselect\s+(distinct\s+)?top\s+(\d+)\s", m =>

@@ -113,19 +113,13 @@ namespace dmglAction
                     if (append)
                     {
                         //新增
-                        sqllist.Add("insert into " + ConfigSetting._AU + ".dbo.sj_registerinfo values ('" + rydm.yhid + "','" + czy.czyid + "','" + rydm.lxdh
-                            + "','" + rydm.dzyx
-                            + "','员工','" + rydm.xm
-                            + "','" + czy.mm
-                            + "','" + czy.ty.ToString()
-                            + "',NULL,'" + czy.dwid
-                            + "','操作员建立自动生成','" + czy.zt.ToString()
-                            + "',getdate(),getdate())");
+                        sqllist.Add(new SqlValues("insert into " + ConfigSetting._AU + ".dbo.sj_registerinfo values (@p0,@p1,@p2,@p3,'员工',@p4,@p5,@p6,NULL,@p7,'操作员建立自动生成',@p8,getdate(),getdate())",
+                            rydm.yhid, czy.czyid, rydm.lxdh, rydm.dzyx, rydm.xm, czy.mm, czy.ty, czy.dwid, czy.zt));
                     }
                     else
                     {
                         //只更新基本信息
-                        sqllist.Add("update " + ConfigSetting._AU + ".dbo.sj_registerinfo  set username='" + rydm.xm + "',userpassword='" + czy.mm + "',userphone='" + rydm.lxdh + "',useremail='" + rydm.dzyx + "' where userid='" + czy.userid + "'");
+                        sqllist.Add(new SqlValues("update " + ConfigSetting._AU + ".dbo.sj_registerinfo  set username=@p0,userpassword=@p1,userphone=@p2,useremail=@p3 where userid=@p4", rydm.xm, czy.mm, rydm.lxdh, rydm.dzyx, czy.userid));
                     }
                     if (obj["jslist"] != null)
                     {
@@ -172,7 +166,7 @@ namespace dmglAction
                     //检测[必须为数字字母组合]
                     Regex regAbc = new Regex("^[A-Za-z]+$");//验证是否全为字母型
                     Regex regI = new Regex("^[0-9]+$");//验证是否全为数字型
-                    Regex regO = new Regex("^+$");//验证是否全为符号型
+                    Regex regO = new Regex("^[^A-Za-z0-9]+$");//验证是否全为符号型
 
                     if (string.IsNullOrEmpty(czy.dm))
                     {
@@ -182,18 +176,22 @@ namespace dmglAction
                     {
                         _p.msg = "登录代码长度不能小于6位";
                     }
-                    else if (string.IsNullOrEmpty(mm))
+                    else if (append && string.IsNullOrEmpty(mm))
                     {
                         _p.msg = "密码不能为空";
                     }
-                    else if (mm.Length < 6 || mm.Length > 10)
+                    else if (mm.Length > 0 && (mm.Length < 6 || mm.Length > 10))
                     {
                         _p.msg = "密码长度只能在6-10位之间";
                     }
                     else
                     {
-                        //检测是否同时含有数字字母
-                        if (!regAbc.IsMatch(mm) && !regI.IsMatch(mm) && !regO.IsMatch(mm))
+                        //检测是否同时含有数字字母(修改时可不填密码)
+                        if (mm.Length > 0 && (regAbc.IsMatch(mm) || regI.IsMatch(mm) || regO.IsMatch(mm)))
+                        {
+                            _p.msg = "密码必须为数字字母组合";
+                        }
+                        else
                         {
                             if (Czy.czyjb > czy.czyjb)
                             {
@@ -214,7 +212,7 @@ namespace dmglAction
                         DbHelper.ExecuteSqlTran(sqllist);
                         _p.code = StatusCode._ok;
                         _p.msg = "数据提交成功";
-                        czy.mm = mm;//回显明文密码
+                        czy.mm = string.Empty;//不回显密码
                         _p.result = ObjCzyInfo(rydm, czy);
                     }
                 }
@@ -331,7 +329,7 @@ namespace dmglAction
                                 //检测[必须为数字字母组合]
                                 Regex regAbc = new Regex("^[A-Za-z]+$");//验证是否全为字母型
                                 Regex regI = new Regex("^[0-9]+$");//验证是否全为数字型
-                                Regex regO = new Regex("^+$");//验证是否全为符号型
+                                Regex regO = new Regex("^[^A-Za-z0-9]+$");//验证是否全为符号型
                                 string mm = obj["mm"] == null ? string.Empty : obj["mm"].ToString();
                                 if (string.IsNullOrEmpty(mm))
                                 {
@@ -364,6 +362,10 @@ namespace dmglAction
                                                 _p.msg = "密码变更完成";
                                             }
                                         }
+                                    }
+                                    else
+                                    {
+                                        _p.msg = "密码必须为数字字母组合";
                                     }
                                 }
                                 break;

@@ -17,7 +17,7 @@ namespace dmglAction
                 string njid = z["njid"] == null ? string.Empty : z["njid"].ToString();
                 string bjid = z["bjid"] == null ? string.Empty : z["bjid"].ToString();
                 //验证权限
-                CheckOperator.AppCheckOperator(Czy.czyid, "dm_xx_njxx", string.IsNullOrEmpty(bjid) ? "add" : "edit");
+                CheckOperator.AppCheckOperator(Czy.czyid, "dm_xx_bjxx", string.IsNullOrEmpty(bjid) ? "add" : "edit");
                 dm_xx_njxx njModel = CoreDLL.bDmxxnjxx.GetModel(Czy.yhid, njid);
                 if (njModel != null)
                 {
@@ -395,7 +395,7 @@ namespace dmglAction
                 string type = z["type"] == null ? string.Empty : z["type"].ToString();
 
                 //验证权限
-                CheckOperator.AppCheckOperator(Czy.czyid, "dm_lb", "edit");
+                CheckOperator.AppCheckOperator(Czy.czyid, "dm_lb", type == "delete" ? type : "edit");
                 dm_lb Model = CoreDLL.bDmlb.GetModel(Czy.yhid, lbid);
                 if (Model != null)
                 {
@@ -560,7 +560,7 @@ namespace dmglAction
                 string type = z["type"] == null ? string.Empty : z["type"].ToString();
 
                 //验证权限
-                CheckOperator.AppCheckOperator(Czy.czyid, "dm_lb", "edit");
+                CheckOperator.AppCheckOperator(Czy.czyid, "dm_lb", type == "delete" ? type : "edit");
                 dm_lb lbModel = CoreDLL.bDmlb.GetModel(Czy.yhid, lbid);
                 if (lbModel != null)
                 {

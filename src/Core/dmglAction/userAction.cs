@@ -105,6 +105,11 @@ namespace dmglAction
                         Model.zt = 0;
                         addstate = true;
                     }
+                    else if (Czy == null)
+                    {
+                        _p.msg = "用户组信息只有首次进入或超级管理员才能维护";
+                        return Tools.HttpBackObj(_p);
+                    }
                     Model.yhzmc = objInfo["yhzmc"] == null ? string.Empty : Convert.ToString(objInfo["yhzmc"]);
                     Model.yhzfl = objInfo["yhzfl"] == null ? string.Empty : Convert.ToString(objInfo["yhzfl"]);
                     Model.yhzlx = objInfo["yhzlx"] == null ? string.Empty : Convert.ToString(objInfo["yhzlx"]);
@@ -242,7 +247,7 @@ namespace dmglAction
                             yyids = yyids + "'" + dr["yyid"].ToString() + "',";
                         }
                         arrSql.Add("insert into " + DBCore.ConfigSetting._US + ".dbo.dm_xtsz " +
-                            " select * from " + DBCore.ConfigSetting._US + ".dbo.bz_xtsz where yyid in (" + yyids.TrimEnd(',') + ") and zt=0");
+                            " select * from " + DBCore.ConfigSetting._US + ".dbo.bz_xtsz where yyid in (" + (yyids.Length > 0 ? yyids.TrimEnd(',') : "''") + ") and zt=0");
 
                         arrSql.Add("insert into " + DBCore.ConfigSetting._US + ".dbo.dm_sjzd_lb (yhid,zdlbid,yyid,yymc,zdlbid_f,lb,fzlb,dm,mc,sd,ty,yz,bzjb,sm,zt,last_modified) " +
                             " select '" + Model.yhid + "' as yhid,zdlbid,yyid,yymc,zdlbid_f,lb,fzlb,dm,mc,sd,ty,yz,bzjb,sm,zt,GETDATE() as last_modified from " +
@@ -522,6 +527,10 @@ namespace dmglAction
                         else if (f_dw.dwjb > Model.dwjb)
                         {
                             _p.msg = "当前企业的级别不能高于管理企业的级别";
+                        }
+                        else if (inChain(Model.dwid, f_dw.dwid, id => bDmdwdm.GetModel(Czy.yhid, id)?.dwid_f))
+                        {
+                            _p.msg = "上级管理企业不能是本企业或其下级企业";
                         }
                     }
                     if (bDmdwdm.GetModelFilter(Model.yhid, " and dwid<>'" + SqlText(Model.dwid) + "' and zzjhdm='" + (Model.zzjhdm ?? string.Empty).Replace("'", "''") + "'").Count > 0)

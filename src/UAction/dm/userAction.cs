@@ -82,7 +82,7 @@ namespace dmglAction
                 {
                     _p.msg = "模块分类不能为空";
                 }
-                if (DbHelper.GetSingle("select zdlbid from " + ConfigSetting._US + ".dbo.dm_sjzd_lb where yyid='" + model.yyid + "' and mc='" + model.mc + "' and zt=0 and yhid='" + Czy.yhid + "' and zdlbid<>'" + model.zdlbid + "'") != null)
+                if (DbHelper.GetSingle("select zdlbid from " + ConfigSetting._US + ".dbo.dm_sjzd_lb where yyid=@p0 and mc=@p1 and zt=0 and yhid=@p2 and zdlbid<>@p3", model.yyid, model.mc, Czy.yhid, model.zdlbid) != null)
                 {
                     _p.msg = "已有相同名称的字典值存在";
                 }
@@ -162,7 +162,7 @@ namespace dmglAction
                     string fileId = _p._hr.Query["fileid"];
                     string dyb = _p._hr.Query["dyb"];
                     string dybid = _p._hr.Query["dybid"];
-                    string fileName = file.FileName.Replace(fileType, "");
+                    string fileName = fileType.Length > 0 ? file.FileName.Replace(fileType, "") : file.FileName;
                     string yhid = _p._hr.Query["yhid"];
                     string dwid = _p._hr.Query["dwid"];
                     CoreModels.sj_files_url model = bSjfilesurl.GetModel(yhid, fileId);
@@ -270,13 +270,13 @@ namespace dmglAction
                             {
                                 System.IO.File.Delete(FilePath);
                             }
+                            _p.code = StatusCode._ok;
+                            _p.msg = "数据删除完成";
                         }
                         catch (Exception ex)
                         {
                             _p.msg = ex.Message.ToString();
                         }
-                        _p.code = StatusCode._ok;
-                        _p.msg = "数据删除完成";
                     }
                 }
                 else
@@ -298,7 +298,8 @@ namespace dmglAction
             try
             {
                 #region 文件验证
-                //后缀验证
+                //后缀验证(不分大小写)
+                fileNameEx = fileNameEx?.ToLowerInvariant();
                 if (fileNameEx == ".png" ||
                     fileNameEx == ".jpg" ||
                     fileNameEx == ".jpeg" ||
@@ -315,6 +316,11 @@ namespace dmglAction
                     fileNameEx == ".zip" ||
                     fileNameEx == ".rar")
                 {
+                    //文件只能存放在files目录下
+                    if (!Path.GetFullPath(Path.Combine(root, FolderName ?? string.Empty, key + file.FileName)).StartsWith(Path.GetFullPath("files") + Path.DirectorySeparatorChar))
+                    {
+                        throw new Exception("非法文件路径");
+                    }
                     _url = root + "/";
                     if (!string.IsNullOrEmpty(FolderName))
                     {
@@ -472,7 +478,7 @@ namespace dmglAction
                 {
                     _p.msg = "年级对应的AI设备不能存在";
                 }
-                if (bDmxxnjxx.GetModelFilter(model.yhid, " and njlx='" + model.njlx + "' and nj='" + model.nj.ToString() + "' and njid<>'" + model.njid + "'").Count > 0)
+                if (bDmxxnjxx.GetModelFilter(model.yhid, " and njlx=@p0 and nj=@p1 and njid<>@p2", model.njlx, model.nj, model.njid).Count > 0)
                 {
                     _p.msg = "当前年级已存在";
                 }
@@ -567,13 +573,13 @@ namespace dmglAction
                             case "sb":
                                 foreach (CoreModels.dm_xx_njxx njmodel in bDmxxnjxx.GetModelFilter(Czy.yhid, " and dwid='" + Czy.dwid + "' order by nj desc"))
                                 {
-                                    List<CoreModels.dm_xx_njxx> nextnjs = bDmxxnjxx.GetModelFilter(Czy.yhid, " and dwid='" + Czy.dwid + "' and nj='" + (njmodel.nj + 1).ToString() + "' and njlx='" + njmodel.njlx + "' order by nj asc");
+                                    List<CoreModels.dm_xx_njxx> nextnjs = bDmxxnjxx.GetModelFilter(Czy.yhid, " and dwid=@p0 and nj=@p1 and njlx=@p2 order by nj asc", Czy.dwid, njmodel.nj + 1, njmodel.njlx);
                                     if (nextnjs.Count == 0)
                                     {
                                         List<CoreModels.dm_xx_bjxx> bjs = bDmxxbjxx.GetModelFilter(model.yhid, " and njid='" + njmodel.njid + "' and dwid='" + njmodel.dwid + "' and ty=0 order by bj asc");
                                         for (int i = 0; i < bjs.Count; i++)
                                         {
-                                            sqlarray.Add("update " + ConfigSetting._EDU + ".dbo.sj_xx_xsxx set njid='-',njmc='-',bjid='-',bjmc='-',ty=1,ty_sj=getdate(),ty_yy='毕业',ty_sm='升班最高年级自动作毕业处理',ty_djr='" + Czy.xm + "',ty_djrid='" + Czy.ryid + "' where dwid='" + model.dwid + "' and njid='" + bjs[i].njid + "' and bjid='" + bjs[i].bjid + "'");
+                                            sqlarray.Add(new SqlValues("update " + ConfigSetting._EDU + ".dbo.sj_xx_xsxx set njid='-',njmc='-',bjid='-',bjmc='-',ty=1,ty_sj=getdate(),ty_yy='毕业',ty_sm='升班最高年级自动作毕业处理',ty_djr=@p0,ty_djrid=@p1 where dwid=@p2 and njid=@p3 and bjid=@p4", Czy.xm, Czy.ryid, model.dwid, bjs[i].njid, bjs[i].bjid));
                                         }
                                     }
                                     else
@@ -599,7 +605,7 @@ namespace dmglAction
                                             newbjs[i].fbzrid = oldbjs[i].fbzrid;
                                             newbjs[i].last_modified = DateTime.Now;
                                             sqlarray.Add(bDmxxbjxx.UpdateSql(newbjs[i]));
-                                            sqlarray.Add("update " + ConfigSetting._EDU + ".dbo.sj_xx_xsxx set njid='" + nextnjmodel.njid + "',njmc='" + nextnjmodel.njmc + "',bjid='" + newbjs[i].bjid + "',bjmc='" + newbjs[i].bjmc + "' where dwid='" + model.dwid + "' and njid='" + oldbjs[i].njid + "' and bjid='" + oldbjs[i].bjid + "'");
+                                            sqlarray.Add(new SqlValues("update " + ConfigSetting._EDU + ".dbo.sj_xx_xsxx set njid=@p0,njmc=@p1,bjid=@p2,bjmc=@p3 where dwid=@p4 and njid=@p5 and bjid=@p6", nextnjmodel.njid, nextnjmodel.njmc, newbjs[i].bjid, newbjs[i].bjmc, model.dwid, oldbjs[i].njid, oldbjs[i].bjid));
                                         }
                                         nextnjmodel.njzz = njmodel.njzz;
                                         nextnjmodel.njzzid = njmodel.njzzid;
@@ -644,7 +650,12 @@ namespace dmglAction
                 {
                     dwid = RequestObj["dwid"].ToString();
                 }
-                ArrResult = DbHelper.QueryArr("select njid as [key],njid as value,njmc as label,njmc as title,njlx from " + ConfigSetting._EDU + ".dbo.vw_xx_njxx where zt=0 and dwid='" + dwid + "' and yhid='" + Czy.yhid + "' order by njlx asc,nj asc");
+                if (!inChain(Czy.dwid, dwid, id => bDmdwdm.GetModel(Czy.yhid, id)?.dwid_f))
+                {
+                    _p.msg = "非本单位或下级单位数据不能查看";
+                    return Tools.HttpBackObj(_p);
+                }
+                ArrResult = DbHelper.QueryArr("select njid as [key],njid as value,njmc as label,njmc as title,njlx from " + ConfigSetting._EDU + ".dbo.vw_xx_njxx where zt=0 and dwid=@p0 and yhid=@p1 order by njlx asc,nj asc", dwid, Czy.yhid);
                 _p.code = StatusCode._ok;
                 _p.msg = "数据读取成功";
                 _p.result = ArrResult;
@@ -669,7 +680,12 @@ namespace dmglAction
                 {
                     dwid = RequestObj["dwid"].ToString();
                 }
-                ArrResult = DbHelper.QueryArr("select *from " + ConfigSetting._EDU + ".dbo.vw_xx_njxx where zt=0 and dwid='" + dwid + "' and yhid='" + Czy.yhid + "' order by njlx asc,nj asc");
+                if (!inChain(Czy.dwid, dwid, id => bDmdwdm.GetModel(Czy.yhid, id)?.dwid_f))
+                {
+                    _p.msg = "非本单位或下级单位数据不能查看";
+                    return Tools.HttpBackObj(_p);
+                }
+                ArrResult = DbHelper.QueryArr("select *from " + ConfigSetting._EDU + ".dbo.vw_xx_njxx where zt=0 and dwid=@p0 and yhid=@p1 order by njlx asc,nj asc", dwid, Czy.yhid);
                 _p.code = StatusCode._ok;
                 _p.msg = "数据读取成功";
                 _p.result = ArrResult;

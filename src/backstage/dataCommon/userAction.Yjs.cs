@@ -90,7 +90,7 @@ namespace dmglAction
                         _p.msg = "无效的量表或项目信息";
                     }
                 }
-                if (sqlList.Count > 0)
+                if (sqlList.Count > 0 && string.IsNullOrEmpty(_p.msg))
                 {
                     DbHelper.ExecuteSqlTran(sqlList);
                     _p.code = StatusCode._ok;
@@ -116,7 +116,7 @@ namespace dmglAction
                 string _xmid = objbody["xmid"] == null ? string.Empty : objbody["xmid"].ToString();
                 string _pfxid = objbody["pfxid"] == null ? string.Empty : objbody["pfxid"].ToString();
                 string type = objbody["type"] == null ? string.Empty : objbody["type"].ToString();
-                CheckOperator.AppCheckOperator(Czy.czyid, "dm_lb", "edit");
+                CheckOperator.AppCheckOperator(Czy.czyid, "dm_lb", type == "delete" ? type : "edit");
                 dm_lb lb = bDmlb.GetModel(Czy.yhid, _lbid);
                 dm_lb_xm xm = bDmlbxm.GetModel(Czy.yhid, _xmid);
                 if (lb != null && xm != null)
@@ -258,7 +258,7 @@ namespace dmglAction
                 string _lbid = objbody["lbid"] == null ? string.Empty : objbody["lbid"].ToString();
                 string _pgid = objbody["pgid"] == null ? string.Empty : objbody["pgid"].ToString();
                 string type = objbody["type"] == null ? string.Empty : objbody["type"].ToString();
-                CheckOperator.AppCheckOperator(Czy.czyid, "dm_lb", "edit");
+                CheckOperator.AppCheckOperator(Czy.czyid, "dm_lb", type == "delete" ? type : "edit");
                 dm_lb lb = bDmlb.GetModel(Czy.yhid, _lbid);
                 if (lb != null)
                 {
@@ -382,8 +382,8 @@ namespace dmglAction
             try
             {
                 JObject objbody = JObject.Parse(_p.bodyinfo);
-                CheckOperator.AppCheckOperator(Czy.czyid, "dm_wtjd", "browse");
                 string _wtid = objbody["wtid"] == null ? string.Empty : objbody["wtid"].ToString();
+                CheckOperator.AppCheckOperator(Czy.czyid, "dm_wtjd", string.IsNullOrEmpty(_wtid) ? "add" : "edit");
                 dm_wtjd model = bDmwtjd.GetModel(Czy.yhid, _wtid);
                 bool ifNew = false;
                 if (model == null)
@@ -410,6 +410,7 @@ namespace dmglAction
                 if (string.IsNullOrEmpty(model.wtda)) { message.Append("问题答案不能为空!"); }
                 if (string.IsNullOrEmpty(model.wtfl)) { message.Append("问题分类，学生安全/学校教育不能为空!"); }
                 if (string.IsNullOrEmpty(model.wtid)) { message.Append("wtid不能为空!"); }
+                if (model.dwid != Czy.dwid) { message.Append("非本单位数据不能操作!"); }
                 if (string.IsNullOrEmpty(model.wtlr)) { message.Append("问题内容不能为空!"); }
                 if (model.xh == DefaultValue.DefaultValueForInt) { message.Append("序号不能为空!"); }
 
@@ -450,10 +451,10 @@ namespace dmglAction
             try
             {
                 JObject objbody = JObject.Parse(_p.bodyinfo);
-                CheckOperator.AppCheckOperator(Czy.czyid, "dm_wtjd", "edit");
                 string _wtid = objbody["wtid"] == null ? string.Empty : objbody["wtid"].ToString();
                 dm_wtjd model = bDmwtjd.GetModel(Czy.yhid, _wtid);
                 string type = objbody["type"] == null ? string.Empty : objbody["type"].ToString();
+                CheckOperator.AppCheckOperator(Czy.czyid, "dm_wtjd", type == "delete" ? type : "edit");
                 if (model != null)
                 {
                     if (model.dwid != Czy.dwid)
@@ -618,7 +619,7 @@ namespace dmglAction
                             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
                             string url = JObject.Parse(info)["url"].ToString();//上传文件路径
                             string HomeZipPath = Path.Combine(currentDir, url.Replace('/', Path.DirectorySeparatorChar));
-                            string HomeZipTempDir = Path.Combine(currentDir, "files", "zip", "Temp");
+                            string HomeZipTempDir = Path.Combine(currentDir, "files", "zip", "Temp", Guid.NewGuid().ToString("N"));
                             //解压缩ZIP文件到指定目录
                             if (!Directory.Exists(HomeZipTempDir))
                             {
@@ -636,14 +637,14 @@ namespace dmglAction
                                     string picfullpath = item.FullName;
                                     string xsxm = picfullname.Replace("-", "_").Split('_')[0];
                                     string xsxh = picfullname.Replace("-", "_").Split('_')[1].Replace(picext, "");
-                                    //移动到特征人脸目录下，已存在则覆盖
-                                    File.Move(picfullpath, Path.Combine(FaceDir, picfullname), true);
                                     //判断学生信息是否存在
                                     ArrayList sqlList = new ArrayList();
                                     List<sj_xx_xsxx> xsxxModel = bSjxxxsxx.GetModelFilter(yhid, " and bjid='" + bjid?.Replace("'", "''") + "' and xm='" + xsxm.Replace("'", "''") + "' and xh='" + xsxh.Replace("'", "''") + "'");
                                     if (xsxxModel.Count > 0)
                                     {
                                         sj_xx_xsxx xsmx = xsxxModel[0];
+                                        //移动到特征人脸目录下(以学生标识命名)，已存在则覆盖
+                                        File.Move(picfullpath, Path.Combine(FaceDir, xsmx.xsid + picext), true);
                                         sj_files_url model = new sj_files_url();
 
                                         model = new sj_files_url();
@@ -661,7 +662,7 @@ namespace dmglAction
                                         string filedw = item.Length >= 1024 * 1024 ? "Mb" : (item.Length >= 1024 ? "Kb" : "B");
                                         string fsize = filesize.ToString("0.00") + filedw;
                                         model.filesize = fsize;
-                                        model.fileurl = "files/XSXX/" + picfullname;
+                                        model.fileurl = "files/XSXX/" + xsmx.xsid + picext;
                                         model.last_modified = DateTime.Now;
 
                                         sqlList.Add(bSjfilesurl.AddSql(model));
@@ -681,8 +682,9 @@ namespace dmglAction
                                     //忽略错误，直接跳过不响应
                                 }
                             }
-                            //删除ZIP包
+                            //删除ZIP包及本次解压目录
                             if (File.Exists(HomeZipPath)) File.Delete(HomeZipPath);
+                            Directory.Delete(HomeZipTempDir, true);
                             #region 后台开始制作模型
                             Task task = new Task(() =>
                             {

@@ -186,7 +186,7 @@ namespace dmglAction
                         if (_PdSY == true)
                         {
                             dm_dwdm dw = bDmdwdm.GetModel(Czy.yhid, _dwid);
-                            if (dw != null)
+                            if (dw != null && (dw.dwid == Czy.dwid || dw.dwid_f == Czy.dwid))
                             {
                                 dm_xtsz_local xtszsy = bDmxtszlocal.GetModel(dw.yhid, xtsz.sjid, dw.dwid);
                                 if (xtszsy == null)
@@ -209,7 +209,7 @@ namespace dmglAction
                                 xtszsy.dm = xtsz.dm;
                                 xtszsy.mc = xtsz.mc;
                                 xtszsy.ty = xtsz.ty;
-                                xtszsy.dqz = xtsz.dqz;
+                                xtszsy.dqz = ParaObj["dqz"] == null ? xtsz.dqz : Convert.ToString(ParaObj["dqz"]);
                                 xtszsy.last_modified = DateTime.Now;
 
                                 aSql.Add(bDmxtszlocal.InsertUpdateSqlForValue(xtszsy));
@@ -660,7 +660,7 @@ namespace dmglAction
 
                     xm.last_modified = DateTime.Now;
                     if (string.IsNullOrEmpty(xm.mc)) { _p.msg = "项目名称不能为空"; }
-                    else if (string.IsNullOrEmpty(xm.zdlbid)) { _p.msg = "项目类别不明确"; }
+                    else if (string.IsNullOrEmpty(xm.zdlbid) || lb == null) { _p.msg = "项目类别不明确"; }
                     else if (lb.sd == true && blnClass == false) { _p.msg = "固定只能有开发人员进行维护"; }
 
                     //查询名称

@@ -608,7 +608,7 @@ namespace dmglAction
 					.Replace("，", ";"));
 				model.author = ((jObject["author"] == null) ? model.author : Convert.ToString(jObject["author"]));
 				model.tags = ((jObject["tags"] == null) ? model.tags : Convert.ToString(jObject["tags"]));
-				model.tags_id = ((jObject["tags_id"] == null) ? model.tags : Convert.ToString(jObject["tags_id"]));
+				model.tags_id = ((jObject["tags_id"] == null) ? model.tags_id : Convert.ToString(jObject["tags_id"]));
 				if (!string.IsNullOrEmpty(model.tags_id))
 				{
 					dm_zsk_tagtype model3 = bDmzsktagtype.GetModel("000000", model.tags_id);
@@ -696,6 +696,7 @@ namespace dmglAction
 			defaultParame.msg = string.Empty;
 			try
 			{
+				defaultParame._hr = hr;
 				JObject jObject = JObject.Parse(Tools.BodyInfoLoad(hr));
 				string zsid = ((jObject["zsid"] == null) ? string.Empty : jObject["zsid"].ToString());
 				dm_zsk model = bDmzsk.GetModel("000000", zsid);
@@ -759,7 +760,7 @@ namespace dmglAction
 						num = 1;
 					}
 					dm_zsk_info.infotype = ((jObject["infotype"] == null) ? dm_zsk_info.infotype : Convert.ToString(jObject["infotype"]));
-					dm_zsk_info.pinfo = ((jObject["pinfo"] == null) ? dm_zsk_info.info : Convert.ToString(jObject["pinfo"]));
+					dm_zsk_info.pinfo = ((jObject["pinfo"] == null) ? dm_zsk_info.pinfo : Convert.ToString(jObject["pinfo"]));
 					dm_zsk_info.info = ((jObject["info"] == null) ? dm_zsk_info.info : Convert.ToString(jObject["info"]));
 					dm_zsk_info.bz = ((jObject["bz"] == null) ? dm_zsk_info.bz : Convert.ToString(jObject["bz"]));
 					dm_zsk_info.last_modified = DateTime.Now;

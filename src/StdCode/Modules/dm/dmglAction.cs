@@ -210,6 +210,11 @@ namespace dmglAction
                     {
                         dm_dw_bmdm model = bDmdwbmdm.GetModel(Czy.yhid, _bmid, _dwdm.dwid);
                         dm_yhz _yhz;
+                        if (model == null && (_type == "delete" || _type == "ty"))
+                        {
+                            _p.msg = "无效的部门信息";
+                            return Tools.HttpBackObj(_p);
+                        }
                         switch (_type)
                         {
                             case "delete":
@@ -231,7 +236,7 @@ namespace dmglAction
                                 _yhz = bDmyhz.GetModel(Czy.yhid);
                                 if (_yhz != null)
                                 {
-                                    DbHelper.ExecuteSql("insert into " + ConfigSetting._US + ".dbo.dm_dw_bmdm select '" + _dwdm.yhid + "' as yhid,bmid,bmid_f,bmmc,bmxx,ty,bz,'" + _dwdm.dwid + "' as dwid,0 as zt,GETDATE() as cjrq,'" + Czy.xm + "' as cjr,'" + Czy.ryid + "' as cjrid,GETDATE() as last_modified from " + ConfigSetting._US + ".dbo.bz_dwbm where hyfl='" + _yhz.yhzfl + "' and zt=0 and ty=0 and bmid not in (select bmid from " + ConfigSetting._US + ".dbo.dm_dw_bmdm where yhid='" + Czy.yhid + "' and dwid='" + _dwdm.dwid + "')");
+                                    DbHelper.ExecuteSql("insert into " + ConfigSetting._US + ".dbo.dm_dw_bmdm select @p0 as yhid,bmid,bmid_f,bmmc,bmxx,ty,bz,@p1 as dwid,0 as zt,GETDATE() as cjrq,@p2 as cjr,@p3 as cjrid,GETDATE() as last_modified from " + ConfigSetting._US + ".dbo.bz_dwbm where hyfl=@p4 and zt=0 and ty=0 and bmid not in (select bmid from " + ConfigSetting._US + ".dbo.dm_dw_bmdm where yhid=@p5 and dwid=@p1)", _dwdm.yhid, _dwdm.dwid, Czy.xm, Czy.ryid, _yhz.yhzfl, Czy.yhid);
                                     _p.code = StatusCode._ok;
                                     _p.msg = "数据下载完毕";
                                 }
@@ -243,7 +248,12 @@ namespace dmglAction
                             case "copy":
                                 string _ndwid = jcs["ndwid"] != null ? jcs["ndwid"].ToString() : string.Empty;
                                 dm_dwdm _dwdm1 = bDmdwdm.GetModel(Czy.yhid, _ndwid);
-                                DbHelper.ExecuteSql("insert into " + ConfigSetting._US + ".dbo.dm_dw_bmdm select '" + _dwdm.yhid + "' as yhid,bmid,bmid_f,bmmc,bmxx,ty,bz,'" + _dwdm1.dwid + "' as dwid,0 as zt,GETDATE() as cjrq,'" + Czy.xm + "' as cjr,'" + Czy.ryid + "' as cjrid,GETDATE() as last_modified from " + ConfigSetting._US + ".dbo.dm_dw_bmdm where dwid='" + _dwdm.dwid + "' and yhid='" + _dwdm.yhid + "' and zt=0 and ty=0 and bmid not in (select bmid from " + ConfigSetting._US + ".dbo.dm_dw_bmdm where yhid='" + _dwdm1.yhid + "' and dwid='" + _dwdm1.dwid + "')");
+                                if (_dwdm1 == null)
+                                {
+                                    _p.msg = "无效的企业信息";
+                                    break;
+                                }
+                                DbHelper.ExecuteSql("insert into " + ConfigSetting._US + ".dbo.dm_dw_bmdm select @p0 as yhid,bmid,bmid_f,bmmc,bmxx,ty,bz,@p1 as dwid,0 as zt,GETDATE() as cjrq,@p2 as cjr,@p3 as cjrid,GETDATE() as last_modified from " + ConfigSetting._US + ".dbo.dm_dw_bmdm where dwid=@p4 and yhid=@p0 and zt=0 and ty=0 and bmid not in (select bmid from " + ConfigSetting._US + ".dbo.dm_dw_bmdm where yhid=@p5 and dwid=@p1)", _dwdm.yhid, _dwdm1.dwid, Czy.xm, Czy.ryid, _dwdm.dwid, _dwdm1.yhid);
                                 _p.code = StatusCode._ok;
                                 _p.msg = "数据复制完毕";
                                 break;
@@ -398,6 +408,10 @@ namespace dmglAction
                     {
                         model.bmmc = modelbm.bmmc;
                     }
+                    else
+                    {
+                        model.bmmc = string.Empty;
+                    }
                     model.zw = jcs["zw"] == null ? string.Empty : Convert.ToString(jcs["zw"]);
                     model.fjhm = jcs["fjhm"] == null ? string.Empty : Convert.ToString(jcs["fjhm"]);
                     model.txdz = jcs["txdz"] == null ? string.Empty : Convert.ToString(jcs["txdz"]);
@@ -432,7 +446,7 @@ namespace dmglAction
                     {
                         _p.msg = "已停用的企业不能维护";
                     }
-                    else if (model.dwid != Czy.dwid && _dwdm.dwid_f != Czy.dwid)
+                    else if (model.dwid != _dwdm.dwid || (_dwdm.dwid != Czy.dwid && _dwdm.dwid_f != Czy.dwid))
                     {
                         _p.msg = "非本单位管理员或上级管理员不能维护";
                     }
@@ -491,7 +505,7 @@ namespace dmglAction
                     else
                     {
                         dm_dw_rydm model = bDmdwrydm.GetModel(_dwdm.yhid, _ryid);
-                        if (model != null)
+                        if (model != null && model.dwid == _dwdm.dwid)
                         {
                             switch (_type)
                             {
@@ -520,7 +534,7 @@ namespace dmglAction
                                     else
                                     {
                                         ArrayList arr = new ArrayList();
-                                        arr.Add("update " + ConfigSetting._US + ".dbo.dm_dw_rydm set bmgl=0 where yhid='" + model.yhid + "' and dwid='" + model.dwid + "' and bmid='" + model.bmid + "'");
+                                        arr.Add(new SqlValues("update " + ConfigSetting._US + ".dbo.dm_dw_rydm set bmgl=0 where yhid=@p0 and dwid=@p1 and bmid=@p2", model.yhid, model.dwid, model.bmid));
                                         model.bmgl = true;
                                         model.last_modified = DateTime.Now;
                                         arr.Add(bDmdwrydm.UpdateSql(model));
@@ -566,6 +580,11 @@ namespace dmglAction
 
                 AuthHelper.CheckOperator.AppCheckOperator(Czy.czyid, "dm_zzjg", "browse");
                 dm_dwdm _dwdm = bDmdwdm.GetModel(Czy.yhid, _dwid);
+                if (_dwdm == null)
+                {
+                    _p.msg = "无效的企业信息";
+                    return Tools.HttpBackObj(_p);
+                }
                 switch (type)
                 {
                     case "dw":
