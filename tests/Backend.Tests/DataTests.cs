@@ -32,7 +32,11 @@ namespace Backend.Tests
             Assert.Equal(new[] { "101", "102" }, t.Call("userAction/xtszTree", new { }).Ok()[0]["children"].Select(r => r["key"].ToString()));
             t.Call("userAction/xtszSave", new { sjid = "101001", pzlx = "pub", dqz = "60", bz = "" }).Refused("备注说明不能为空");
             t.Call("userAction/xtszSave", new { sjid = "101001", pzlx = "pub", dqz = "60", bz = "到期天数" }).Ok();
-            t.Call("userAction/xtszSave", new { sjid = "101002", pzlx = "pri", dwid = t.Dwid }).Ok();
+            t.Call("userAction/xtszSave", new { sjid = "101002", pzlx = "pri", dwid = t.Dwid, dqz = "42" }).Ok();
+            Assert.Equal("42", Api.Rows($"select dqz from dm_xtsz_local where yhid='{t.Yhid}' and dwid='{t.Dwid}'").Single()["dqz"].ToString());
+            Api.Exec($"insert into dmgl_us.dbo.dm_dwdm (yhid,dwid,dwid_f,dwmc,dwjb,syzt,zt) values ('{t.Yhid}','{t.Yhid}D5','{t.Yhid}X','他校',1,1,0)");
+            t.Call("userAction/xtszSave", new { sjid = "101002", pzlx = "pri", dwid = t.Yhid + "D5", dqz = "1" }).Refused("没有需要处理的数据");
+            Assert.Empty(Api.Rows($"select dqz from dm_xtsz_local where dwid='{t.Yhid}D5'"));
             JToken pub = t.Call("userAction/xtszGrid", new { yyid = "101" }).Ok();
             Assert.Equal(2, (int)pub["total"]);
             Assert.Equal("60", pub["list"][0]["dqz"].ToString());
@@ -51,6 +55,7 @@ namespace Backend.Tests
             Assert.Equal(apps, t.Call("userAction/sjzdTree", new { }).Ok().Select(a => a["key"] + ":" + a["title"]).OrderBy(a => a));
             t.Call("userAction/sjzdLbSave", new { yyid = "101", mc = "" }).Refused("项目名称不能为空");
             t.Call("userAction/sjzdLbSave", new { yyid = "101", mc = "民族" }).Ok();
+            t.Call("userAction/sjzdLbSave", new { yyid = "101", mc = "O'Brien" }).Ok();
             JToken tree = t.Call("userAction/sjzdTree", new { }).Ok();
             Assert.Equal(apps, tree.Select(a => a["key"] + ":" + a["title"]).OrderBy(a => a));
             JToken app = tree.First(a => a["key"].ToString() == "101");
@@ -73,6 +78,7 @@ namespace Backend.Tests
             t.Send($"userAction/FileUpload?yhid={t.Yhid}&dwid={t.Dwid}", new StringContent("")).Refused("没有接收到文件");
             t.Upload($"userAction/FileUpload?yhid={t.Yhid}&dwid={t.Dwid}", "tool.exe", new byte[] { 1 }).Refused("非法文件");
             JToken file = t.Upload($"userAction/FileUpload?yhid={t.Yhid}&dwid={t.Dwid}&dyb=dm_wtjd&dybid=W1", "note.txt", Encoding.UTF8.GetBytes("附件内容")).Ok();
+            Assert.Equal(".PDF", t.Upload($"userAction/FileUpload?yhid={t.Yhid}&dwid={t.Dwid}", "scan.PDF", new byte[] { 1 }).Ok()["filetype"].ToString());
             string url = Api.Rows($"select fileurl from sj_files_url where fileid='{file["fileid"]}'")[0]["fileurl"].ToString();
             using (HttpClient client = _fx.Factory.CreateClient())
             {
@@ -147,10 +153,13 @@ namespace Backend.Tests
             t.Call("dataInit/zskSave", new { zsid, title = "" }).Refused("标题不能为空");
             t.Call("dataInit/zskSave", article).Ok();
             t.Call("dataInit/zskState", new { zsid, imgBase = Convert.ToBase64String(Encoding.UTF8.GetBytes("img")) }).Ok();
-            t.Call("dataInit/zskInfoState", new { zsid, infotype = "text", info = "正文", xh = 1 }).Ok();
+            t.Call("dataInit/zskSave", new { zsid, bz = "改" }).Ok();
+            t.Call("dataInit/zskInfoState", new { zsid, infotype = "text", info = "正文", pinfo = "摘要", xh = 1 }).Ok();
+            t.Call("dataInit/zskInfoState", new { zsid, sjid = Api.Rows($"select sjid from dm_zsk_info where zsid='{zsid}'")[0]["sjid"], info = "正文" }).Ok();
             new Api(_fx, null).Upload("dataInit/zskFileUpload", "a.txt", Encoding.UTF8.GetBytes("file"), ("zsid", zsid), ("yhid", "000000"), ("dwid", "000000"), ("infotype", "file")).Ok();
             JObject row = (JObject)Api.Rows($"select * from dm_zsk where zsid='{zsid}'")[0];
-            Assert.Equal(("安全教育" + t.Yhid, "安全", "水;安全", $"files/ZSK/{zsid}.jpg"), (row["groupname"].ToString(), row["tags"].ToString(), row["keywords"].ToString(), row["viewimgurl"].ToString()));
+            Assert.Equal(("安全教育" + t.Yhid, "安全", t.Yhid, "水;安全", $"files/ZSK/{zsid}.jpg"), (row["groupname"].ToString(), row["tags"].ToString(), row["tags_id"].ToString(), row["keywords"].ToString(), row["viewimgurl"].ToString()));
+            Assert.Equal("摘要", Api.Rows($"select pinfo from dm_zsk_info where zsid='{zsid}' and infotype='text'")[0]["pinfo"].ToString());
             JArray infos = Api.Rows($"select infotype,info,xh from dm_zsk_info where zsid='{zsid}' order by xh");
             Assert.Equal(new[] { "text:正文", "file:file" }, infos.Select(i => i["infotype"] + ":" + (i["infotype"].ToString() == "file" ? File.ReadAllText(i["info"].ToString()) : i["info"].ToString())));
         }

@@ -85,6 +85,17 @@ namespace Backend.Tests
 
         public Api As(string userid) => new Api(_fx, _fx.SignIn(Yhid, userid, Dwid)) { Yhid = Yhid, Userid = userid, Dwid = Dwid };
 
+        /// <summary>A new operator of the root enterprise, named xm, at level czyjbmc, holding one role with these rights ("object:action").</summary>
+        public Api Operator(string xm, string czyjbmc, params string[] rights)
+        {
+            string n = Guid.NewGuid().ToString("N").Substring(0, 8);
+            string js = Call("userAction/jsSave", new { jsmc = "角色" + n, jsjbmc = "1.角色" }).Ok()["jsid"].ToString();
+            var qx = rights.GroupBy(r => r.Split(':')[0]).Select(g => new { dxlbdm = g.Key, children = g.Select(r => new { czdm = r.Split(':')[1], @checked = true }) });
+            Call("userAction/jsqxSave", new { jsid = js, qxlist = qx }).Ok();
+            string ry = Call("userAction/bmrySave", new { xm, lxdh = "139" + n, dzyx = n + "@x.cn", bmid = "02", zw = "教师", rzsj = "2024-09-01" }).Ok()["ryid"].ToString();
+            return As(Call("userAction/czySave", new { dwid = Dwid, ryid = ry, dm = "op" + n, mm = "abc123", czyjbmc, jslist = "[\"" + js + "\"]" }).Ok()["czyid"].ToString());
+        }
+
         public JObject Call(string route, object body) => Send(route, new StringContent(body is string s ? s : JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json"));
 
         public JObject Upload(string route, string name, byte[] data, params (string, string)[] fields)

@@ -24,6 +24,11 @@ namespace Backend.Tests
             Assert.Equal(new[] { "组织架构", "权限管理", "系统设置" }, menus.Select(m => m["cdmc"].ToString()));
             Assert.Equal(2, menus[0]["children"].Count());
             Assert.Equal(2, op.Call("userAction/menusLoad", new { yyid = "101", cdid_f = "101001" }).Ok().Count());
+            string other = "X" + t.Yhid;
+            Api.Exec($"insert into dmgl_us.dbo.dm_qxgl_czy (yhid,czyid,userid,czyjb,ty,zt) values ('{other}','C1','{op.Userid}',1,0,0)");
+            Api.Exec($"insert into dmgl_us.dbo.dm_qxgl_czyjs (yhid,czyid,jsid,zt) values ('{other}','C1','J1',0)");
+            Api.Exec($"insert into dmgl_us.dbo.dm_qxgl_js (yhid,jsid,jsjb,ty,gd,zt) values ('{other}','J1',1,0,0,0)");
+            Api.Exec($"insert into dmgl_us.dbo.dm_qxgl_js_glmk (yhid,jsid,yyid,yycx,zt) values ('{other}','J1','102','campus',0)");
             Assert.Empty(op.Call("userAction/menusLoad", new { yyid = "102" }).Ok());
             t.Call("userAction/jsState", new { jsid = js, type = "ty" }).Ok();
             Assert.Empty(op.Call("userAction/menusLoad", new { }).Ok());
@@ -60,6 +65,7 @@ namespace Backend.Tests
             Assert.False(Api.Rows($"select syzt from dm_dwdm where dwid='{t.Dwid}'")[0]["syzt"].Value<bool>());
             t.Call("userAction/dwinfoState", new { dwid = t.Dwid, type = "delete" }).Refused("最高级企业不能删除,只能停用");
             Api.Exec($"insert into dmgl_us.dbo.dm_dwdm (yhid,dwid,dwid_f,dwmc,dwjb,syzt,zt) values ('{t.Yhid}','{t.Yhid}D2','{t.Dwid}','分校',1,1,0),('{t.Yhid}','{t.Yhid}D3','{t.Yhid}D2','分校教学点',2,1,0)");
+            t.Call("userAction/dwinfoSave", new { dwid = t.Yhid + "D2", dwid_f = t.Yhid + "D3", dwmc = "分校", dwlb = "学校", zzjhdm = "91350100M000200Y4T", dqid = "110101", dwjb = 2 }).Refused("上级管理企业不能是本企业或其下级企业");
             Assert.Equal("数据删除完成", t.Call("userAction/dwinfoState", new { dwid = t.Yhid + "D2", type = "delete" })["msg"].ToString());
             Assert.Equal(t.Dwid, Api.Rows($"select dwid_f from dm_dwdm where dwid='{t.Yhid}D3'")[0]["dwid_f"].ToString());
         }
@@ -78,6 +84,11 @@ namespace Backend.Tests
             Assert.Equal("语文组[停用]", t.Call("userAction/bmlistLoad", new { }).Ok().First(b => b["key"].ToString() == parent)["children"][0]["title"].ToString());
             t.Call("userAction/bmState", new { bmid = child, type = "delete" }).Ok();
             Assert.Null(t.Call("userAction/bmlistLoad", new { }).Ok().First(b => b["key"].ToString() == parent)["children"]);
+            Api op = t.Operator("O'Neil", "1.教师", "dm_dw_bmdm:edit");
+            op.Call("userAction/bmState", new { bmid = parent, type = "download" }).Ok();
+            Api.Exec($"insert into dmgl_us.dbo.dm_dwdm (yhid,dwid,dwid_f,dwmc,dwjb,syzt,zt) values ('{t.Yhid}','{t.Yhid}D2','{t.Dwid}','分校',1,1,0)");
+            op.Call("userAction/bmState", new { bmid = parent, type = "copy", ndwid = t.Yhid + "D2" }).Ok();
+            Assert.Contains(Api.Rows($"select bmmc,cjr from dm_dw_bmdm where dwid='{t.Yhid}D2'"), b => b["bmmc"].ToString() == "教研组" && b["cjr"].ToString() == "O'Neil");
         }
 
         [Fact]
@@ -94,6 +105,12 @@ namespace Backend.Tests
             Assert.Equal("王老师", Api.Rows($"select xm from dm_dw_rydm where yhid='{t.Yhid}' and bmgl=1")[0]["xm"].ToString());
             t.Call("userAction/bmryState", new { ryid = second, type = "delete" }).Ok();
             Assert.Single(t.Call("userAction/bmrylist", new { }).Ok().First(b => b["key"].ToString() == "02")["children"]);
+            Api.Exec($"insert into dmgl_us.dbo.dm_dwdm (yhid,dwid,dwid_f,dwmc,dwjb,syzt,zt) values ('{t.Yhid}','{t.Yhid}D2','{t.Dwid}','分校',1,1,0),('{t.Yhid}','{t.Yhid}D3','{t.Yhid}D2','教学点',2,1,0)");
+            Api.Exec($"insert into dmgl_us.dbo.dm_dw_bmdm (yhid,bmid,bmid_f,bmmc,ty,dwid,zt) values ('{t.Yhid}','02','-1','教务处',0,'{t.Yhid}D2',0)");
+            Api.Exec($"insert into dmgl_us.dbo.dm_dw_rydm (yhid,ryid,ryid_f,xm,lxdh,dzyx,bmid,bmmc,zw,ty,bmgl,dwid,zt) values ('{t.Yhid}','{t.Yhid}R3','-1','赵老师','1','a','02','教务处','教师',0,0,'{t.Yhid}D3',0)");
+            t.Call("userAction/bmrySave", new { dwid = t.Yhid + "D2", ryid = t.Yhid + "R3", xm = "改名", lxdh = "1", dzyx = "a", bmid = "02", zw = "教师", rzsj = "2024-09-01" }).Refused("非本单位管理员或上级管理员不能维护");
+            t.Call("userAction/bmryState", new { ryid = t.Yhid + "R3", type = "delete" }).Refused("无效的人员信息");
+            Assert.Equal("赵老师:0", Api.Rows($"select xm,zt from dm_dw_rydm where ryid='{t.Yhid}R3'").Select(r => r["xm"] + ":" + r["zt"]).Single());
         }
 
         [Fact]
@@ -130,6 +147,15 @@ namespace Backend.Tests
             Assert.True(t.Call("userAction/jsState", new { jsid = js, type = "ty" }).Ok()["ty"].Value<bool>());
             t.Call("userAction/jsqxSave", new { jsid = js, qxlist = qx }).Refused("角色已停用,请先启用");
             t.Call("userAction/jsState", new { jsid = "000000", type = "delete" }).Refused("超级管理员角色不能变更状态");
+            Api reader = t.Operator("读者", "1.教师", "dm_qxgl_js:browse");
+            reader.Call("userAction/jsSave", new { jsmc = "越权", jsjbmc = "1.越权" }).Refused("没有操作权限[dm_qxgl_js:add]");
+            reader.Call("userAction/jsState", new { jsid = js, type = "ty" }).Refused("没有操作权限[dm_qxgl_js:edit]");
+            string high = t.Call("userAction/jsSave", new { jsmc = "校级", jsjbmc = "1.校级" }).Ok()["jsid"].ToString();
+            string fixedRole = t.Call("userAction/jsSave", new { jsmc = "固定", jsjbmc = "2.固定", gd = true }).Ok()["jsid"].ToString();
+            Api editor = t.Operator("组长", "2.组长", "dm_qxgl_js:edit");
+            editor.Call("userAction/jsSave", new { jsid = high, jsmc = "校级", jsjbmc = "2.校级" }).Refused("不能维护高于本级的角色");
+            editor.Call("userAction/jsSave", new { jsid = fixedRole, jsmc = "改名", jsjbmc = "2.固定" }).Refused("固定角色不能变更");
+            Assert.Equal("1.校级,固定", string.Join(",", Api.Rows($"select jsjbmc from dm_qxgl_js where jsid='{high}'")[0]["jsjbmc"], Api.Rows($"select jsmc from dm_qxgl_js where jsid='{fixedRole}'")[0]["jsmc"]));
         }
 
         [Fact]
@@ -141,9 +167,14 @@ namespace Backend.Tests
             string ry = t.Call("userAction/bmrySave", new { xm = "李老师", lxdh = "13900000001", dzyx = "l@x.cn", bmid = "02", zw = "教师", rzsj = "2024-09-01" }).Ok()["ryid"].ToString();
             var body = new { dwid = t.Dwid, ryid = ry, mm = "abc123", czyjbmc = "1.教师", jslist = "[\"" + js + "\"]" };
             t.Call("userAction/czySave", new { dwid = t.Dwid, ryid = ry, mm = "abc", czyjbmc = "1.教师", jslist = "[\"" + js + "\"]" }).Refused("密码长度只能在6-10位之间");
+            t.Call("userAction/czySave", new { dwid = t.Dwid, ryid = ry, mm = "abcdef", czyjbmc = "1.教师", jslist = "[\"" + js + "\"]" }).Refused("密码必须为数字字母组合");
             JToken czy = t.Call("userAction/czySave", body).Ok();
             string czyid = czy["czyid"].ToString();
-            Assert.Equal("13900000001", czy["dm"].ToString());
+            Assert.Equal(("13900000001", ""), (czy["dm"].ToString(), czy["mm"].ToString()));
+            t.Call("userAction/czySave", new { dwid = t.Dwid, ryid = ry, czyid, czyjbmc = "1.教师", bz = "改", jslist = "[\"" + js + "\"]" }).Ok();
+            string quoted = t.Call("userAction/bmrySave", new { xm = "O'Neil", lxdh = "13900000002", dzyx = "o@x.cn", bmid = "02", zw = "教师", rzsj = "2024-09-01" }).Ok()["ryid"].ToString();
+            string other = t.Call("userAction/czySave", new { dwid = t.Dwid, ryid = quoted, mm = "abc123", czyjbmc = "1.教师", jslist = "[\"" + js + "\"]" }).Ok()["czyid"].ToString();
+            Assert.Equal("O'Neil", Api.Rows($"select username from sj_registerinfo where userid='{other}'")[0]["username"].ToString());
             Assert.Single(Api.Rows($"select userid from sj_registerinfo where yhid='{t.Yhid}' and userid='{czyid}'"));
             Assert.True(t.Call("userAction/czyInfoLoad", new { czyid, ryid = ry }).Ok()["jslist"].Single()["checked"].Value<bool>());
             Assert.Contains(t.Call("userAction/czyList", new { dwid = t.Dwid }).Ok().First(b => b["key"].ToString() == "02")["children"], r => r["czyid"].ToString() == czyid);

@@ -43,6 +43,12 @@ namespace Backend.Tests
             t.Call("userAction/njxxState", new { njid = one["njid"], type = "delete" }).Ok();
             Assert.False(Terminal.Libraries.ContainsKey(one["fdid"].ToString()));
             Assert.Equal("二年级", t.Call("userAction/njxxlist", new { }).Ok().Single()["label"].ToString());
+            Assert.Equal("分校一年级", t.Call("userAction/njxxlist", new { dwid = t.Yhid + "D2" }).Ok().Single()["label"].ToString());
+            Api.Exec($"insert into dmgl_us.dbo.dm_dwdm (yhid,dwid,dwid_f,dwmc,dwjb,syzt,zt) values ('{t.Yhid}','{t.Yhid}D5','{t.Yhid}X','他校',1,1,0)");
+            t.Call("userAction/njxxlist", new { dwid = t.Yhid + "D5" }).Refused("非本单位或下级单位数据不能查看");
+            t.Call("userAction/njxxSearch", new { dwid = t.Yhid + "D5" }).Refused("非本单位或下级单位数据不能查看");
+            t.Call("userAction/njxxSave", new { njmc = "学前班", nj = 1, njlx = "Kids' Class", njzzid = t.Userid, mid = "M1" }).Ok();
+            t.Call("userAction/njxxSave", new { njmc = "学前一班", nj = 1, njlx = "Kids' Class", njzzid = t.Userid, mid = "M1" }).Refused("当前年级已存在");
         }
 
         [Fact]
@@ -58,6 +64,8 @@ namespace Backend.Tests
             Assert.True(t.Call("userAction/bjxxState", new { njid, bjid = bj1, type = "ty" }).Ok()["ty"].Value<bool>());
             t.Call("userAction/bjxxState", new { njid, bjid = bj1, type = "delete" }).Ok();
             Assert.Equal("二班", t.Call("userAction/bjxxlist", new { njid }).Ok().Single()["label"].ToString());
+            Api op = t.Operator("年级组长", "1.教师", "dm_xx_njxx:add", "dm_xx_njxx:edit");
+            op.Call("userAction/bjxxSave", new { njid, bjmc = "三班", bj = 3, bjlx = "普通", bzrid = t.Userid }).Refused("没有操作权限[dm_xx_bjxx:add]");
         }
 
         [Fact]
@@ -72,6 +80,7 @@ namespace Backend.Tests
             Assert.Equal("焦虑量表", t.Call("userAction/lblist", new { lbfl = "心理" }).Ok().Single()["lbmc"].ToString());
             Assert.Equal(100, t.Call("userAction/lbInfo", new { lbid = lb["lbid"] }).Ok()["zf"].Value<int>());
             Assert.True(t.Call("userAction/lbState", new { lbid = lb["lbid"], type = "ty" }).Ok()["ty"].Value<bool>());
+            t.Operator("量表编辑", "1.教师", "dm_lb:edit").Call("userAction/lbState", new { lbid = lb["lbid"], type = "delete" }).Refused("没有操作权限[dm_lb:delete]");
             t.Call("userAction/lbState", new { lbid = lb["lbid"], type = "delete" }).Ok();
             Assert.Single(t.Call("userAction/lblist", new { }).Ok());
         }
@@ -89,6 +98,9 @@ namespace Backend.Tests
             t.Call("userAction/lbxmmxSave", new { lbid, xmid, pfsm = "总是", fz = 70, xh = 9 }).Refused("分值不能超过该项的总分值!");
             t.Call("userAction/lbxmmxPlSave", new[] { new { lbid, xmid, pfsm = "偶尔", fz = 20, xh = 2 }, new { lbid, xmid, pfsm = "经常", fz = 40, xh = 3 } }).Ok();
             Assert.Equal(new[] { "从不", "偶尔", "经常" }, t.Call("userAction/lbxmmxlist", new { lbid, xmid }).Ok().Select(x => x["pfsm"].ToString()));
+            t.Call("userAction/lbxmmxPlSave", new[] { new { lbid, xmid, pfsm = "有时", fz = 10, xh = 4 }, new { lbid, xmid, pfsm = "", fz = 10, xh = 5 } }).Refused("评分项不能为空!");
+            Assert.Equal(3, t.Call("userAction/lbxmmxlist", new { lbid, xmid }).Ok().Count());
+            t.Operator("量表编辑", "1.教师", "dm_lb:edit").Call("userAction/lbxmState", new { lbid, xmid, type = "delete" }).Refused("没有操作权限[dm_lb:delete]");
             t.Call("userAction/lbxmmxState", new { lbid, xmid, pfxid, type = "delete" }).Ok();
             Assert.Equal(2, t.Call("userAction/lbxmmxlist", new { lbid, xmid }).Ok().Count());
             Assert.Equal(2, t.Call("userAction/lbInfo", new { lbid }).Ok()["pfxm"][0]["pflr"].Count());
@@ -123,6 +135,8 @@ namespace Backend.Tests
             Assert.Equal(($"{t.Yhid}D2", "分校", "如何排队"), (tree[1]["key"].ToString(), tree[1]["title"].ToString(), tree[1]["children"].Single()["children"].Single()["title"].ToString()));
             JToken safety = tree[0]["children"].Single();
             Assert.Equal(new[] { "如何防溺水", "如何防火" }, safety["children"].Select(q => q["title"].ToString()));
+            t.Operator("只读", "1.教师", "dm_wtjd:browse").Call("userAction/wtjdSave", new { wtfl = "学生安全", xh = 3, wtlr = "越权", wtda = "越权" }).Refused("没有操作权限[dm_wtjd:add]");
+            t.Call("userAction/wtjdSave", new { wtid = t.Yhid + "W9", wtfl = "学校教育", xh = 1, wtlr = "改", wtda = "改" }).Refused("非本单位数据不能操作!");
             t.Call("userAction/wtjdState", new { wtid, type = "delete" }).Ok();
             Assert.Single(t.Call("userAction/wtjdTree", new { }).Ok()[0]["children"][0]["children"]);
         }
@@ -134,23 +148,33 @@ namespace Backend.Tests
             JToken grade = Grade(t, "一年级", 1);
             string bjid = t.Call("userAction/bjxxSave", new { njid = grade["njid"], bjmc = "一班", bj = 1, bjlx = "普通", bzrid = t.Userid }).Ok()["bjid"].ToString();
             Api.Exec($"insert into dmgl_edu.dbo.sj_xx_xsxx (yhid,xsid,xh,xm,dwid,njid,bjid,fdid,rlcj,model,ty,zt) values ('{t.Yhid}','{t.Yhid}S1','01','小明','{t.Dwid}','{grade["njid"]}','{bjid}','{grade["fdid"]}',0,0,0,0),('{t.Yhid}','{t.Yhid}S2','02','小红','{t.Dwid}','{grade["njid"]}','{bjid}','{grade["fdid"]}',0,0,0,0)");
-            var zip = new MemoryStream();
-            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            byte[] Zip(string text, params string[] names)
             {
-                foreach (string name in new[] { "小明_01.jpg", "小红_02.jpg", "无名_99.jpg" })
+                var zip = new MemoryStream();
+                using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
                 {
-                    using Stream entry = archive.CreateEntry(name).Open();
-                    entry.Write(Encoding.UTF8.GetBytes("photo of " + name));
+                    foreach (string name in names)
+                    {
+                        using Stream entry = archive.CreateEntry(name).Open();
+                        entry.Write(Encoding.UTF8.GetBytes(text + name));
+                    }
                 }
+                return zip.ToArray();
             }
             Assert.Equal(500, (int)new Api(_fx, null).Upload($"userAction/facePlCreate?yhid={t.Yhid}&dwid={t.Dwid}&bjid={bjid}", t.Yhid + ".zip", new byte[] { 1, 2 })["code"]);
-            new Api(_fx, null).Upload($"userAction/facePlCreate?yhid={t.Yhid}&dwid={t.Dwid}&bjid={bjid}", t.Yhid + ".zip", zip.ToArray()).Ok();
+            new Api(_fx, null).Upload($"userAction/facePlCreate?yhid={t.Yhid}&dwid={t.Dwid}&bjid={bjid}", t.Yhid + ".zip", Zip("photo of ", "小明_01.jpg", "小红_02.jpg", "无名_99.jpg", "说明.txt")).Ok();
+            Assert.Empty(Directory.GetFiles("files/zip/Temp", "*", SearchOption.AllDirectories));
             Api.Until(() => Api.Rows($"select xsid from sj_xx_xsxx where yhid='{t.Yhid}' and pid is not null and rlcj=1").Count == 2);
             Assert.Equal(2, Terminal.Libraries[grade["fdid"].ToString()].Faces.Count);
             Assert.Equal(2, Api.Rows($"select fileurl from sj_files_url where yhid='{t.Yhid}' and dyb='sj_xx_xsxx'").Count);
             Assert.Equal("处理完成,成功2条,失败0条", t.Call("userAction/facePlState", new { type = "modelUpdate", bjid })["msg"].ToString());
             Assert.Equal(2, Api.Rows($"select xsid from sj_xx_xsxx where yhid='{t.Yhid}' and model=1").Count);
             Assert.Equal("处理完成,成功0条,失败0条", t.Call("userAction/facePlState", new { type = "modelCreate", bjid })["msg"].ToString());
+            string bj2 = t.Call("userAction/bjxxSave", new { njid = grade["njid"], bjmc = "二班", bj = 2, bjlx = "普通", bzrid = t.Userid }).Ok()["bjid"].ToString();
+            Api.Exec($"insert into dmgl_edu.dbo.sj_xx_xsxx (yhid,xsid,xh,xm,dwid,njid,bjid,rlcj,model,ty,zt) values ('{t.Yhid}','{t.Yhid}S3','01','小明','{t.Dwid}','{grade["njid"]}','{bj2}',0,0,0,0)");
+            new Api(_fx, null).Upload($"userAction/facePlCreate?yhid={t.Yhid}&dwid={t.Dwid}&bjid={bj2}", t.Yhid + "b.zip", Zip("二班的 ", "小明_01.jpg")).Ok();
+            string first = Api.Rows($"select fileurl from sj_files_url where yhid='{t.Yhid}' and dybid='{t.Yhid}S1' and zt=0")[0]["fileurl"].ToString();
+            Assert.Equal("photo of 小明_01.jpg", File.ReadAllText(first));
         }
 
         [Fact]
