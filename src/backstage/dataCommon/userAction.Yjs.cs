@@ -643,8 +643,8 @@ namespace dmglAction
                                     if (xsxxModel.Count > 0)
                                     {
                                         sj_xx_xsxx xsmx = xsxxModel[0];
-                                        //移动到特征人脸目录下(以学生标识命名)，已存在则覆盖
-                                        File.Move(picfullpath, Path.Combine(FaceDir, xsmx.xsid + picext), true);
+                                        //移动到特征人脸目录下(以用户和学生标识命名)，已存在则覆盖
+                                        File.Move(picfullpath, Path.Combine(FaceDir, xsmx.yhid + "_" + xsmx.xsid + picext), true);
                                         sj_files_url model = new sj_files_url();
 
                                         model = new sj_files_url();
@@ -662,7 +662,7 @@ namespace dmglAction
                                         string filedw = item.Length >= 1024 * 1024 ? "Mb" : (item.Length >= 1024 ? "Kb" : "B");
                                         string fsize = filesize.ToString("0.00") + filedw;
                                         model.filesize = fsize;
-                                        model.fileurl = "files/XSXX/" + xsmx.xsid + picext;
+                                        model.fileurl = "files/XSXX/" + xsmx.yhid + "_" + xsmx.xsid + picext;
                                         model.last_modified = DateTime.Now;
 
                                         sqlList.Add(bSjfilesurl.AddSql(model));
