@@ -41,7 +41,7 @@ namespace dmglAction
                             dm_dwdm wdwInfo = CoreDLL.bDmdwdm.GetModel(Czy.yhid, relativeId);
                             if (ydwInfo != null && wdwInfo != null)
                             {
-                                if (inChain(wdwInfo.dwid, ydwInfo.dwid, id => CoreDLL.bDmdwdm.GetModel(Czy.yhid, id)?.dwid_f))
+                                if (inChain(wdwInfo.dwid, ydwInfo.dwid, dwParent))
                                 {
                                     _p.msg = "上级企业不能是本企业或其下级企业";
                                 }
@@ -206,6 +206,9 @@ namespace dmglAction
             }
             return false;
         }
+
+        /// <summary>The enterprise above dwid in the tenant, or null where there is none.</summary>
+        private string dwParent(string dwid) => CoreDLL.bDmdwdm.GetModel(Czy.yhid, dwid)?.dwid_f;
 
         #endregion
 

@@ -528,7 +528,7 @@ namespace dmglAction
                         {
                             _p.msg = "当前企业的级别不能高于管理企业的级别";
                         }
-                        else if (inChain(Model.dwid, f_dw.dwid, id => bDmdwdm.GetModel(Czy.yhid, id)?.dwid_f))
+                        else if (inChain(Model.dwid, f_dw.dwid, dwParent))
                         {
                             _p.msg = "上级管理企业不能是本企业或其下级企业";
                         }

@@ -650,7 +650,7 @@ namespace dmglAction
                 {
                     dwid = RequestObj["dwid"].ToString();
                 }
-                if (!inChain(Czy.dwid, dwid, id => bDmdwdm.GetModel(Czy.yhid, id)?.dwid_f))
+                if (!inChain(Czy.dwid, dwid, dwParent))
                 {
                     _p.msg = "非本单位或下级单位数据不能查看";
                     return Tools.HttpBackObj(_p);
@@ -680,7 +680,7 @@ namespace dmglAction
                 {
                     dwid = RequestObj["dwid"].ToString();
                 }
-                if (!inChain(Czy.dwid, dwid, id => bDmdwdm.GetModel(Czy.yhid, id)?.dwid_f))
+                if (!inChain(Czy.dwid, dwid, dwParent))
                 {
                     _p.msg = "非本单位或下级单位数据不能查看";
                     return Tools.HttpBackObj(_p);
