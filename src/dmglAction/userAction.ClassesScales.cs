@@ -13,9 +13,9 @@ namespace dmglAction
         {
             try
             {
-                Newtonsoft.Json.Linq.JObject z = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
-                string njid = z["njid"] == null ? string.Empty : z["njid"].ToString();
-                string bjid = z["bjid"] == null ? string.Empty : z["bjid"].ToString();
+                Newtonsoft.Json.Linq.JObject objInfo = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
+                string njid = objInfo["njid"] == null ? string.Empty : objInfo["njid"].ToString();
+                string bjid = objInfo["bjid"] == null ? string.Empty : objInfo["bjid"].ToString();
                 //验证权限
                 CheckOperator.AppCheckOperator(Czy.czyid, "dm_xx_bjxx", string.IsNullOrEmpty(bjid) ? "add" : "edit");
                 dm_xx_njxx njModel = CoreDLL.bDmxxnjxx.GetModel(Czy.yhid, njid);
@@ -37,23 +37,23 @@ namespace dmglAction
                         Model.cjrid = Czy.ryid;//创建人
                         addbool = true;
                     }
-                    Model.bj = z["bj"] == null ? OtherHelper.DefaultValue.DefaultValueForInt : Convert.ToInt32(z["bj"]);
-                    Model.bjmc = z["bjmc"] == null ? string.Empty : Convert.ToString(z["bjmc"]);
-                    Model.bjlx = z["bjlx"] == null ? string.Empty : Convert.ToString(z["bjlx"]);
-                    Model.bzrid = z["bzrid"] == null ? string.Empty : Convert.ToString(z["bzrid"]);
+                    Model.bj = objInfo["bj"] == null ? OtherHelper.DefaultValue.DefaultValueForInt : Convert.ToInt32(objInfo["bj"]);
+                    Model.bjmc = objInfo["bjmc"] == null ? string.Empty : Convert.ToString(objInfo["bjmc"]);
+                    Model.bjlx = objInfo["bjlx"] == null ? string.Empty : Convert.ToString(objInfo["bjlx"]);
+                    Model.bzrid = objInfo["bzrid"] == null ? string.Empty : Convert.ToString(objInfo["bzrid"]);
                     CoreModels.dm_dw_rydm zzModel = CoreDLL.bDmdwrydm.GetModel(Czy.yhid, Model.bzrid);
                     if (zzModel != null)
                     {
                         Model.bzr = zzModel.xm;//班主任
                     }
-                    Model.fbzrid = z["fbzrid"] == null ? string.Empty : Convert.ToString(z["fbzrid"]);
+                    Model.fbzrid = objInfo["fbzrid"] == null ? string.Empty : Convert.ToString(objInfo["fbzrid"]);
                     zzModel = CoreDLL.bDmdwrydm.GetModel(Czy.yhid, Model.fbzrid);
                     if (zzModel != null)
                     {
                         Model.fbzr = zzModel.xm;//副班主任
                     }
-                    Model.bjsm = z["bjsm"] == null ? string.Empty : Convert.ToString(z["bjsm"]);
-                    Model.bz = z["bz"] == null ? string.Empty : Convert.ToString(z["bz"]);
+                    Model.bjsm = objInfo["bjsm"] == null ? string.Empty : Convert.ToString(objInfo["bjsm"]);
+                    Model.bz = objInfo["bz"] == null ? string.Empty : Convert.ToString(objInfo["bz"]);
                     Model.last_modified = DateTime.Now;
                     if (string.IsNullOrEmpty(Model.bjmc))
                     {
@@ -118,10 +118,10 @@ namespace dmglAction
         {
             try
             {
-                Newtonsoft.Json.Linq.JObject z = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
-                string njid = z["njid"] == null ? string.Empty : z["njid"].ToString();
-                string bjid = z["bjid"] == null ? string.Empty : z["bjid"].ToString();
-                string type = z["type"] == null ? string.Empty : z["type"].ToString();
+                Newtonsoft.Json.Linq.JObject objInfo = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
+                string njid = objInfo["njid"] == null ? string.Empty : objInfo["njid"].ToString();
+                string bjid = objInfo["bjid"] == null ? string.Empty : objInfo["bjid"].ToString();
+                string type = objInfo["type"] == null ? string.Empty : objInfo["type"].ToString();
                 //验证权限
                 CheckOperator.AppCheckOperator(Czy.czyid, "dm_xx_bjxx", type == "delete" ? type : "edit");
                 dm_xx_njxx njModel = CoreDLL.bDmxxnjxx.GetModel(Czy.yhid, njid);
@@ -149,7 +149,7 @@ namespace dmglAction
                                 break;
                             case "hb":
                                 System.Collections.ArrayList al = new System.Collections.ArrayList();
-                                foreach (string item in Newtonsoft.Json.JsonConvert.DeserializeObject<string[]>(z["otherbjid"] != null ? z["otherbjid"].ToString() : string.Empty))
+                                foreach (string item in Newtonsoft.Json.JsonConvert.DeserializeObject<string[]>(objInfo["otherbjid"] != null ? objInfo["otherbjid"].ToString() : string.Empty))
                                 {
                                     dm_xx_bjxx bModel = CoreDLL.bDmxxbjxx.GetModel(Czy.yhid, item);
                                     if (bModel != null)
@@ -202,13 +202,13 @@ namespace dmglAction
         {
             try
             {
-                Newtonsoft.Json.Linq.JObject z = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
+                Newtonsoft.Json.Linq.JObject objInfo = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
                 string dwid = Czy.dwid;//单位
-                if (z["dwid"] != null && !string.IsNullOrEmpty(z["dwid"].ToString()))
+                if (objInfo["dwid"] != null && !string.IsNullOrEmpty(objInfo["dwid"].ToString()))
                 {
-                    dwid = z["dwid"].ToString();
+                    dwid = objInfo["dwid"].ToString();
                 }
-                string njid = z["njid"] == null ? string.Empty : z["njid"].ToString();
+                string njid = objInfo["njid"] == null ? string.Empty : objInfo["njid"].ToString();
                 ArrResult = DBCore.DbHelper.QueryArr("select bjid as [key],bjid as value,bjmc as label,bjmc as title,bjlx from "+DBCore.ConfigSetting._EDU+ ".dbo.dm_xx_bjxx where zt=0 and dwid='" + SqlText(dwid) + "' and njid='" + SqlText(njid) + "' and yhid='" + SqlText(Czy.yhid) + "' order by bj asc");
                 _p.code = OtherHelper.StatusCode._ok;
                 _p.msg = "数据读取成功";
@@ -229,25 +229,25 @@ namespace dmglAction
         {
             try
             {
-                Newtonsoft.Json.Linq.JObject z = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
+                Newtonsoft.Json.Linq.JObject objInfo = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
                 //验证权限
                 CheckOperator.AppCheckOperator(Czy.czyid, "dm_lb", "browse");
                 ArrResult = DBCore.DbHelper.QueryArr("select distinct lbfl as title,lbfl as [key],convert(bit,0) as isLeaf from " + DBCore.ConfigSetting._EDU + ".dbo.dm_lb where yhid='" + SqlText(Czy.yhid) + "' and zt=0");
                 foreach (Newtonsoft.Json.Linq.JObject item in ArrResult)
                 {
                     string lbfl = item["key"].ToString();
-                    Newtonsoft.Json.Linq.JArray arrayTemp = DBCore.DbHelper.QueryArr("select lbid as [key],lbmc as title,convert(bit,1) as isLeaf,lbfl,lbmc,lbdm,jfsm,pfsm,zysx,zf,ty,ty_sm from " + DBCore.ConfigSetting._EDU + ".dbo.dm_lb where yhid='" + SqlText(Czy.yhid) + "' and lbfl='" + SqlText(lbfl) + "' and zt=0");
-                    foreach (Newtonsoft.Json.Linq.JObject j in arrayTemp)
+                    Newtonsoft.Json.Linq.JArray lbs = DBCore.DbHelper.QueryArr("select lbid as [key],lbmc as title,convert(bit,1) as isLeaf,lbfl,lbmc,lbdm,jfsm,pfsm,zysx,zf,ty,ty_sm from " + DBCore.ConfigSetting._EDU + ".dbo.dm_lb where yhid='" + SqlText(Czy.yhid) + "' and lbfl='" + SqlText(lbfl) + "' and zt=0");
+                    foreach (Newtonsoft.Json.Linq.JObject lb in lbs)
                     {
-                        Newtonsoft.Json.Linq.JArray arrayTempj = DBCore.DbHelper.QueryArr("select xmid as [key],* from " + DBCore.ConfigSetting._EDU + ".dbo.dm_lb_xm where yhid='" + SqlText(Czy.yhid) + "' and lbid='" + SqlText(j["key"].ToString()) + "' and zt=0 order by xh asc");
-                        foreach (Newtonsoft.Json.Linq.JObject jj in arrayTempj)
+                        Newtonsoft.Json.Linq.JArray xms = DBCore.DbHelper.QueryArr("select xmid as [key],* from " + DBCore.ConfigSetting._EDU + ".dbo.dm_lb_xm where yhid='" + SqlText(Czy.yhid) + "' and lbid='" + SqlText(lb["key"].ToString()) + "' and zt=0 order by xh asc");
+                        foreach (Newtonsoft.Json.Linq.JObject xm in xms)
                         {
-                            Newtonsoft.Json.Linq.JArray arrayTempjj = DBCore.DbHelper.QueryArr("select pfxid as [key],* from " + DBCore.ConfigSetting._EDU + ".dbo.dm_lb_xmmx where yhid='" + SqlText(Czy.yhid) + "' and lbid='" + SqlText(j["key"].ToString()) + "' and xmid='" + SqlText(jj["key"].ToString()) + "' and zt=0 order by xh asc");
-                            jj.Add("pflist", arrayTempjj);
+                            Newtonsoft.Json.Linq.JArray pfs = DBCore.DbHelper.QueryArr("select pfxid as [key],* from " + DBCore.ConfigSetting._EDU + ".dbo.dm_lb_xmmx where yhid='" + SqlText(Czy.yhid) + "' and lbid='" + SqlText(lb["key"].ToString()) + "' and xmid='" + SqlText(xm["key"].ToString()) + "' and zt=0 order by xh asc");
+                            xm.Add("pflist", pfs);
                         }
-                        j.Add("xmlist", arrayTempj);
+                        lb.Add("xmlist", xms);
                     }
-                    item.Add("children", arrayTemp);
+                    item.Add("children", lbs);
                 }
                 _p.code = OtherHelper.StatusCode._ok;
                 _p.msg = "数据读取成功";
@@ -267,10 +267,10 @@ namespace dmglAction
         {
             try
             {
-                Newtonsoft.Json.Linq.JObject z = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
+                Newtonsoft.Json.Linq.JObject objInfo = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
                 //验证权限
                 CheckOperator.AppCheckOperator(Czy.czyid, "dm_lb", "browse");
-                string lbid = z["lbid"] == null ? string.Empty : z["lbid"].ToString();
+                string lbid = objInfo["lbid"] == null ? string.Empty : objInfo["lbid"].ToString();
                 dm_lb Model = CoreDLL.bDmlb.GetModel(Czy.yhid, lbid);
                 if (Model != null)
                 {
@@ -311,8 +311,8 @@ namespace dmglAction
         {
             try
             {
-                Newtonsoft.Json.Linq.JObject z = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
-                string lbid = z["lbid"] == null ? string.Empty : z["lbid"].ToString();
+                Newtonsoft.Json.Linq.JObject objInfo = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
+                string lbid = objInfo["lbid"] == null ? string.Empty : objInfo["lbid"].ToString();
                 //验证权限
                 CheckOperator.AppCheckOperator(Czy.czyid, "dm_lb", string.IsNullOrEmpty(lbid) ? "add" : "edit");
                 dm_lb Model = CoreDLL.bDmlb.GetModel(Czy.yhid, lbid);
@@ -330,14 +330,14 @@ namespace dmglAction
                     Model.cjrid = Czy.ryid;//创建人
                     addbool = true;
                 }
-                Model.lbfl = z["lbfl"] == null ? string.Empty : Convert.ToString(z["lbfl"]);
-                Model.lbmc = z["lbmc"] == null ? string.Empty : Convert.ToString(z["lbmc"]);
-                Model.lbdm = z["lbdm"] == null ? OtherHelper.Tools.GetChineseSpell(Model.lbmc, false) : Convert.ToString(z["lbdm"]);
-                Model.jfsm = z["jfsm"] == null ? string.Empty : Convert.ToString(z["jfsm"]);
-                Model.pfsm = z["pfsm"] == null ? string.Empty : Convert.ToString(z["pfsm"]);
-                Model.zysx = z["zysx"] == null ? string.Empty : Convert.ToString(z["zysx"]);
-                Model.zf = z["zf"] == null ? OtherHelper.DefaultValue.DefaultValueForInt : Convert.ToInt32(z["zf"]);
-                Model.bz = z["bz"] == null ? string.Empty : Convert.ToString(z["bz"]);
+                Model.lbfl = objInfo["lbfl"] == null ? string.Empty : Convert.ToString(objInfo["lbfl"]);
+                Model.lbmc = objInfo["lbmc"] == null ? string.Empty : Convert.ToString(objInfo["lbmc"]);
+                Model.lbdm = objInfo["lbdm"] == null ? OtherHelper.Tools.GetChineseSpell(Model.lbmc, false) : Convert.ToString(objInfo["lbdm"]);
+                Model.jfsm = objInfo["jfsm"] == null ? string.Empty : Convert.ToString(objInfo["jfsm"]);
+                Model.pfsm = objInfo["pfsm"] == null ? string.Empty : Convert.ToString(objInfo["pfsm"]);
+                Model.zysx = objInfo["zysx"] == null ? string.Empty : Convert.ToString(objInfo["zysx"]);
+                Model.zf = objInfo["zf"] == null ? OtherHelper.DefaultValue.DefaultValueForInt : Convert.ToInt32(objInfo["zf"]);
+                Model.bz = objInfo["bz"] == null ? string.Empty : Convert.ToString(objInfo["bz"]);
                 Model.last_modified = DateTime.Now;
                 System.Text.StringBuilder jystr = new System.Text.StringBuilder();
                 if (string.IsNullOrEmpty(Model.lbdm))
@@ -390,9 +390,9 @@ namespace dmglAction
         {
             try
             {
-                Newtonsoft.Json.Linq.JObject z = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
-                string lbid = z["lbid"] == null ? string.Empty : z["lbid"].ToString();
-                string type = z["type"] == null ? string.Empty : z["type"].ToString();
+                Newtonsoft.Json.Linq.JObject objInfo = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
+                string lbid = objInfo["lbid"] == null ? string.Empty : objInfo["lbid"].ToString();
+                string type = objInfo["type"] == null ? string.Empty : objInfo["type"].ToString();
 
                 //验证权限
                 CheckOperator.AppCheckOperator(Czy.czyid, "dm_lb", type == "delete" ? type : "edit");
@@ -439,11 +439,11 @@ namespace dmglAction
         {
             try
             {
-                Newtonsoft.Json.Linq.JObject z = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
+                Newtonsoft.Json.Linq.JObject objInfo = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
                 System.Text.StringBuilder jystr = new System.Text.StringBuilder();
-                if (z["lbfl"] != null && !string.IsNullOrEmpty(z["lbfl"].ToString()))
+                if (objInfo["lbfl"] != null && !string.IsNullOrEmpty(objInfo["lbfl"].ToString()))
                 {
-                    jystr.Append(" and lbfl='" + SqlText(z["lbfl"].ToString()) + "'");
+                    jystr.Append(" and lbfl='" + SqlText(objInfo["lbfl"].ToString()) + "'");
                 }
                 
                 ArrResult = DBCore.DbHelper.QueryArr("select * from "+DBCore.ConfigSetting._EDU+ ".dbo.dm_lb where yhid='" + SqlText(Czy.yhid) + "' " + jystr.ToString() + " and zt=0 order by lbfl,lbmc asc");
@@ -465,9 +465,9 @@ namespace dmglAction
         {
             try
             {
-                Newtonsoft.Json.Linq.JObject z = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
-                string lbid = z["lbid"] == null ? string.Empty : z["lbid"].ToString();
-                string xmid = z["xmid"] == null ? string.Empty : z["xmid"].ToString();
+                Newtonsoft.Json.Linq.JObject objInfo = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
+                string lbid = objInfo["lbid"] == null ? string.Empty : objInfo["lbid"].ToString();
+                string xmid = objInfo["xmid"] == null ? string.Empty : objInfo["xmid"].ToString();
                 //验证权限
                 CheckOperator.AppCheckOperator(Czy.czyid, "dm_lb", string.IsNullOrEmpty(xmid) ? "add" : "edit");
                 dm_lb lbModel = CoreDLL.bDmlb.GetModel(Czy.yhid, lbid);
@@ -485,12 +485,12 @@ namespace dmglAction
                         Model.zt = 0;
                         addbool = true;
                     }
-                    Model.xh = z["xh"] == null ? 1 : Convert.ToInt32(z["xh"]);
-                    Model.xmmc = z["xmmc"] == null ? string.Empty : Convert.ToString(z["xmmc"]);
-                    Model.xmlx = z["xmlx"] == null ? string.Empty : Convert.ToString(z["xmlx"]);
-                    Model.zdxm = z["zdxm"] == null ? false : Convert.ToBoolean(z["zdxm"]);
-                    Model.xmfz = z["xmfz"] == null ? OtherHelper.DefaultValue.DefaultValueForInt : Convert.ToInt32(z["xmfz"]);
-                    Model.bz = z["bz"] == null ? string.Empty : Convert.ToString(z["bz"]);
+                    Model.xh = objInfo["xh"] == null ? 1 : Convert.ToInt32(objInfo["xh"]);
+                    Model.xmmc = objInfo["xmmc"] == null ? string.Empty : Convert.ToString(objInfo["xmmc"]);
+                    Model.xmlx = objInfo["xmlx"] == null ? string.Empty : Convert.ToString(objInfo["xmlx"]);
+                    Model.zdxm = objInfo["zdxm"] == null ? false : Convert.ToBoolean(objInfo["zdxm"]);
+                    Model.xmfz = objInfo["xmfz"] == null ? OtherHelper.DefaultValue.DefaultValueForInt : Convert.ToInt32(objInfo["xmfz"]);
+                    Model.bz = objInfo["bz"] == null ? string.Empty : Convert.ToString(objInfo["bz"]);
                     Model.last_modified = DateTime.Now;
                     System.Text.StringBuilder jystr = new System.Text.StringBuilder();
                     if (Model.xh == OtherHelper.DefaultValue.DefaultValueForInt)
@@ -553,11 +553,11 @@ namespace dmglAction
         {
             try
             {
-                Newtonsoft.Json.Linq.JObject z = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
-                string lbid = z["lbid"] == null ? string.Empty : z["lbid"].ToString();
-                string xmid = z["xmid"] == null ? string.Empty : z["xmid"].ToString();
+                Newtonsoft.Json.Linq.JObject objInfo = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
+                string lbid = objInfo["lbid"] == null ? string.Empty : objInfo["lbid"].ToString();
+                string xmid = objInfo["xmid"] == null ? string.Empty : objInfo["xmid"].ToString();
                 
-                string type = z["type"] == null ? string.Empty : z["type"].ToString();
+                string type = objInfo["type"] == null ? string.Empty : objInfo["type"].ToString();
 
                 //验证权限
                 CheckOperator.AppCheckOperator(Czy.czyid, "dm_lb", type == "delete" ? type : "edit");
@@ -571,7 +571,7 @@ namespace dmglAction
                         {
                             case "ty":
                                 Model.ty = !Model.ty;
-                                Model.ty_sm = z["ty_sm"] == null ? "手动停用" : z["ty_sm"].ToString();
+                                Model.ty_sm = objInfo["ty_sm"] == null ? "手动停用" : objInfo["ty_sm"].ToString();
                                 Model.last_modified = DateTime.Now;
                                 CoreDLL.bDmlbxm.Update(Model);
                                 _p.code = OtherHelper.StatusCode._ok;
@@ -614,8 +614,8 @@ namespace dmglAction
         {
             try
             {
-                Newtonsoft.Json.Linq.JObject z = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
-                string lbid = z["lbid"] == null ? string.Empty : z["lbid"].ToString();
+                Newtonsoft.Json.Linq.JObject objInfo = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
+                string lbid = objInfo["lbid"] == null ? string.Empty : objInfo["lbid"].ToString();
                 
                 ArrResult = DBCore.DbHelper.QueryArr("select * from "+DBCore.ConfigSetting._EDU+ ".dbo.dm_lb_xm where yhid='" + SqlText(Czy.yhid) + "' and lbid='" + SqlText(lbid) + "' and zt=0 order by xh asc");
                 _p.code = OtherHelper.StatusCode._ok;
@@ -637,10 +637,10 @@ namespace dmglAction
         {
             try
             {
-                Newtonsoft.Json.Linq.JObject z = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
-                string lbid = z["lbid"] == null ? string.Empty : z["lbid"].ToString();
-                string xmid = z["xmid"] == null ? string.Empty : z["xmid"].ToString();
-                string pfxid = z["pfxid"] == null ? string.Empty : z["pfxid"].ToString();
+                Newtonsoft.Json.Linq.JObject objInfo = Newtonsoft.Json.Linq.JObject.Parse(_p.bodyinfo);
+                string lbid = objInfo["lbid"] == null ? string.Empty : objInfo["lbid"].ToString();
+                string xmid = objInfo["xmid"] == null ? string.Empty : objInfo["xmid"].ToString();
+                string pfxid = objInfo["pfxid"] == null ? string.Empty : objInfo["pfxid"].ToString();
                 //验证权限
                 CheckOperator.AppCheckOperator(Czy.czyid, "dm_lb", string.IsNullOrEmpty(pfxid) ? "add" : "edit");
                 dm_lb lbModel = CoreDLL.bDmlb.GetModel(Czy.yhid, lbid);
@@ -660,11 +660,11 @@ namespace dmglAction
                         Model.zt = 0;
                         addbool = true;
                     }
-                    Model.xh = z["xh"] == null ? 1 : Convert.ToInt32(z["xh"]);
-                    Model.qz = z["qz"] == null ? string.Empty : Convert.ToString(z["qz"]);
-                    Model.pfsm = z["pfsm"] == null ? string.Empty : Convert.ToString(z["pfsm"]);
-                    Model.fz = z["fz"] == null ? OtherHelper.DefaultValue.DefaultValueForInt : Convert.ToInt32(z["fz"]);
-                    Model.bz = z["bz"] == null ? string.Empty : Convert.ToString(z["bz"]);
+                    Model.xh = objInfo["xh"] == null ? 1 : Convert.ToInt32(objInfo["xh"]);
+                    Model.qz = objInfo["qz"] == null ? string.Empty : Convert.ToString(objInfo["qz"]);
+                    Model.pfsm = objInfo["pfsm"] == null ? string.Empty : Convert.ToString(objInfo["pfsm"]);
+                    Model.fz = objInfo["fz"] == null ? OtherHelper.DefaultValue.DefaultValueForInt : Convert.ToInt32(objInfo["fz"]);
+                    Model.bz = objInfo["bz"] == null ? string.Empty : Convert.ToString(objInfo["bz"]);
                     Model.last_modified = DateTime.Now;
                     System.Text.StringBuilder jystr = new System.Text.StringBuilder();
                     if (Model.xh == OtherHelper.DefaultValue.DefaultValueForInt)
