@@ -351,16 +351,16 @@ namespace dmglAction
                 {
                     stlb.Append(" and wtfl='" + objbody["wtfl"].ToString().Replace("'", "''") + "'");
                 }
-                foreach (JObject aa in ArrResult)
+                foreach (JObject node in ArrResult)
                 {
-                    JArray arrLb = DbHelper.QueryArr("select distinct wtfl as title,wtfl as [key],convert(bit,0) as isLeaf from " + ConfigSetting._EDU + ".dbo.dm_wtjd where yhid='" + Czy.yhid + "' and dwid='" + aa["key"].ToString() + "' and zt=0" + stlb.ToString());
-                    foreach (JObject bb in arrLb)
+                    JArray arrLb = DbHelper.QueryArr("select distinct wtfl as title,wtfl as [key],convert(bit,0) as isLeaf from " + ConfigSetting._EDU + ".dbo.dm_wtjd where yhid='" + Czy.yhid + "' and dwid='" + node["key"].ToString() + "' and zt=0" + stlb.ToString());
+                    foreach (JObject item in arrLb)
                     {
-                        string wtfl = bb["key"].ToString();
-                        JArray arrXm = DbHelper.QueryArr("select wtid as [key],wtlr as title,wtda,xh,convert(bit,1) as isLeaf from " + ConfigSetting._EDU + ".dbo.dm_wtjd where yhid='" + Czy.yhid + "' and wtfl='" + wtfl.Replace("'", "''") + "' and dwid='" + aa["key"].ToString() + "' and zt=0" + stlb.ToString() + " order by xh asc");
-                        bb.Add("children", arrXm);
+                        string wtfl = item["key"].ToString();
+                        JArray arrXm = DbHelper.QueryArr("select wtid as [key],wtlr as title,wtda,xh,convert(bit,1) as isLeaf from " + ConfigSetting._EDU + ".dbo.dm_wtjd where yhid='" + Czy.yhid + "' and wtfl='" + wtfl.Replace("'", "''") + "' and dwid='" + node["key"].ToString() + "' and zt=0" + stlb.ToString() + " order by xh asc");
+                        item.Add("children", arrXm);
                     }
-                    aa.Add("children", arrLb);
+                    node.Add("children", arrLb);
                 }
 
                 _p.code = StatusCode._ok;
