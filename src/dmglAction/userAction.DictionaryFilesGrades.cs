@@ -66,13 +66,13 @@ namespace dmglAction
                     model.zt = 0;
                     model.sd = false;
                     model.ty = false;
-                    model.yz = fmodel != null ? true : false;
+                    model.yz = fmodel != null;
                     model.lb = model.zdlbid;
                     model.fzlb = model.zdlbid;
                     model.dm = model.zdlbid.Replace(model.zdlbid_f, "");
                     model.bzjb = "zdy";
                 }
-                model.mc = RequestObj["mc"] == null ? "" : Convert.ToString(RequestObj["mc"].ToString());
+                model.mc = RequestObj["mc"] == null ? "" : RequestObj["mc"].ToString();
                 model.last_modified = DateTime.Now;
                 if (string.IsNullOrEmpty(model.mc))
                 {
@@ -117,7 +117,7 @@ namespace dmglAction
 
         public static void DicFileWrite(string yhid, string dicName)
         {
-            Task demoTask = new Task(() =>
+            Task dicTask = new Task(() =>
             {
                 switch (dicName)
                 {
@@ -133,7 +133,7 @@ namespace dmglAction
                         break;
                 }
             });
-            demoTask.Start();
+            dicTask.Start();
         }
         #endregion 数据字典
 
@@ -156,8 +156,8 @@ namespace dmglAction
                 }
                 else
                 {
-                    string root = string.IsNullOrEmpty((string)_p._hr.Query["root"]) ? "files" : (string)_p._hr.Query["root"];
-                    string folder = string.IsNullOrEmpty((string)_p._hr.Query["folder"]) ? "other" : (string)_p._hr.Query["folder"];
+                    string root = string.IsNullOrEmpty(_p._hr.Query["root"]) ? "files" : (string)_p._hr.Query["root"];
+                    string folder = string.IsNullOrEmpty(_p._hr.Query["folder"]) ? "other" : (string)_p._hr.Query["folder"];
                     string fileType = Path.GetExtension(file.FileName);
                     string fileId = _p._hr.Query["fileid"];
                     string dyb = _p._hr.Query["dyb"];
@@ -346,8 +346,7 @@ namespace dmglAction
                         JObject ans = new JObject();
                         ans.Add("size", FileSize);
                         ans.Add("url", _url);
-                        JToken res = ans;
-                        ac(res.ToString());
+                        ac(ans.ToString());
                     }
                 }
                 else
@@ -390,8 +389,7 @@ namespace dmglAction
                 pobj.Add("title", Czy.dwmc);
                 pobj.Add("dwjb", Czy.dwjb);
                 pobj.Add("sjlx", "dw");
-                JObject row = pobj;
-                ArrResult.Add(row);
+                ArrResult.Add(pobj);
                 ArrResult.Merge(bDmdwdm.arrcomdwList(Czy.dwid, Czy.yhid, sqlwhere));
 
                 foreach (JObject node in ArrResult)

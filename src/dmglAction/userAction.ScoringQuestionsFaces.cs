@@ -403,7 +403,6 @@ namespace dmglAction
                 model.wtlr = objbody["wtlr"] == null ? string.Empty : Convert.ToString(objbody["wtlr"]);
                 model.wtda = objbody["wtda"] == null ? string.Empty : Convert.ToString(objbody["wtda"]);
                 model.bz = objbody["bz"] == null ? string.Empty : Convert.ToString(objbody["bz"]);
-                model.bz = objbody["bz"] == null ? string.Empty : Convert.ToString(objbody["bz"]);
                 model.last_modified = DateTime.Now;
 
                 StringBuilder message = new StringBuilder();
@@ -646,8 +645,6 @@ namespace dmglAction
                                         //移动到特征人脸目录下(以用户和学生标识命名)，已存在则覆盖
                                         File.Move(picfullpath, Path.Combine(FaceDir, xsmx.yhid + "_" + xsmx.xsid + picext), true);
                                         sj_files_url model = new sj_files_url();
-
-                                        model = new sj_files_url();
                                         model.yhid = yhid;
                                         model.fileid = Tools.GetTableid(dwid);
                                         model.dwid = dwid;

@@ -419,7 +419,7 @@ namespace dmglAction
                                 _p.result = JObject.Parse(JsonConvert.SerializeObject(js));
                                 break;
                             case "delete":
-                                js.zt = (byte)1;
+                                js.zt = 1;
                                 js.last_modified = DateTime.Now;
                                 CoreDLL.bDmqxgljs.Update(js);
                                 _p.code = StatusCode._ok;

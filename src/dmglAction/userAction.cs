@@ -130,7 +130,7 @@ namespace dmglAction
                     if (addstate)
                     {
                         dm_dwdm DwModel = new dm_dwdm();
-                        DwModel.yhid = Model.yhid; ;
+                        DwModel.yhid = Model.yhid;
                         DwModel.dwid = Tools.GetTableid(Tools.ConvertDateTimeLong(DateTime.Now).ToString());
                         DwModel.dwid_f = "-1";
                         DwModel.dwmc = Model.yhzmc;
@@ -459,7 +459,7 @@ namespace dmglAction
                 if (Model == null)
                 {
                     Model = new dm_dwdm();
-                    Model.yhid = Czy.yhid; ;
+                    Model.yhid = Czy.yhid;
                     Model.dwid = Tools.GetTableid(Tools.ConvertDateTimeLong(DateTime.Now).ToString());
                     Model.zt = 0;
                     Model.cjrq = DateTime.Now;
